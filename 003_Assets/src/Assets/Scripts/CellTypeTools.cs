@@ -1,0 +1,67 @@
+using GameModel;
+using UnityEngine;
+
+namespace Assets.Scripts
+{
+    public static class CellTypeTools
+    {
+        public static bool IsGem(CellType cellType)
+        {
+            switch (cellType)
+            {
+                case CellType.Orange:
+                case CellType.Red:
+                case CellType.Blue:
+                case CellType.Pink:
+                case CellType.White:
+                case CellType.Green:
+                case CellType.Gold:
+                    return true;
+
+                default:
+                    return false;
+            }
+        }
+
+        public static Color GetColor(CellType cellType)
+        {
+            switch (cellType)
+            {
+                case CellType.Orange:
+                    return new Color32(255, 255, 59, 255);
+                case CellType.Red:
+                    return new Color32(255, 131, 131, 255);
+                case CellType.Blue:
+                    return new Color32(145, 148, 255, 255);
+                case CellType.Pink:
+                    return new Color32(255, 53, 218, 255);
+                case CellType.White:
+                    return new Color32(240, 240, 240, 255);
+                case CellType.Green:
+                    return new Color32(44, 255, 114, 255);
+                case CellType.Gold:
+                    return new Color32(253, 164, 66, 255);
+
+                default:
+                    return Color.white;
+            }
+        }
+
+        public static bool HasHints(GameType gameType)
+        {
+            return true;
+        }
+
+        public static float HintDelayTime(GameType gameType)
+        {
+            switch (gameType)
+            {
+                case GameType.Timed1Min:
+                case GameType.Timed2Min:
+                    return 10f;
+            }
+
+            return 15f;
+        }
+    }
+}

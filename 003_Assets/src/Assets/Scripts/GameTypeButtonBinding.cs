@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+
+namespace Assets.Scripts
+{
+    [Serializable]
+    public class GameTypeButtonBinding
+    {
+        public GameObject Button;
+
+        public GameModel.GameType GameType;
+    }
+}
