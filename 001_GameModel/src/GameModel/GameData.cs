@@ -20,9 +20,9 @@ namespace GameModel
         [ProtoMember(300)]
         public int Swaps;
         [ProtoMember(400)]
-        public readonly Dictionary<EffectType, int> EffectCount;
+        public Dictionary<EffectType, int> EffectCount;
         [ProtoMember(450)]
-        public readonly Dictionary<int, int> AdditionalTimeCount;
+        public Dictionary<int, int> AdditionalTimeCount;
         [ProtoMember(500)]
         public float PlayTime;
         [ProtoMember(700)]

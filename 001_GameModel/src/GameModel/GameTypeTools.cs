@@ -22,7 +22,7 @@ namespace GameModel
             };
 
 
-        public static bool IsTimed(GameType gameType)
+        public static bool IsTimed(this GameType gameType)
         {
             switch (gameType)
             {

@@ -17,10 +17,10 @@ namespace GameModel
         [ProtoMember(100)]
         public GameData Current;
         [ProtoMember(150)]
-        public readonly Dictionary<GameType, GameData> SavedGames;
+        public Dictionary<GameType, GameData> SavedGames;
 
         [ProtoMember(201)]
-        public readonly Dictionary<GameType, ScoreData> Scores;
+        public Dictionary<GameType, ScoreData> Scores;
         [ProtoMember(210)]
         public bool TreasuryInspected;
         [ProtoMember(220)]

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using ProtoBuf;
 using ProtoBuf.Meta;
 
+namespace GameSerializer;
+
 public sealed class GameModelSerializer : TypeModel
 {
     public GameModelSerializer()
@@ -41,17 +43,17 @@ public sealed class GameModelSerializer : TypeModel
         int num = obj.GameId;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(25, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(25, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         GameModel.GameType gameType = obj.GameType;
         GameModel.GameType gameType2;
-        if (gameType != GameModel.GameType.Unknown)
+        if (gameType != GameModel.GameType.None)
         {
-            ProtoWriter.WriteFieldHeader(50, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(50, WireType.Variant, writer);
             gameType2 = gameType;
-            if (gameType2 == GameModel.GameType.Unknown)
+            if (gameType2 == GameModel.GameType.None)
             {
                 ProtoWriter.WriteInt32(0, writer);
             }
@@ -59,27 +61,27 @@ public sealed class GameModelSerializer : TypeModel
             {
                 ProtoWriter.WriteInt32(1, writer);
             }
-            else if (gameType2 == GameModel.GameType.Blitz)
+            else if (gameType2 == GameModel.GameType.AgainstPhone)
             {
                 ProtoWriter.WriteInt32(2, writer);
             }
-            else if (gameType2 == GameModel.GameType.Independance)
+            else if (gameType2 == GameModel.GameType.Endless)
             {
                 ProtoWriter.WriteInt32(3, writer);
             }
-            else if (gameType2 == GameModel.GameType.Christmas)
+            else if (gameType2 == GameModel.GameType.Timed)
             {
                 ProtoWriter.WriteInt32(4, writer);
             }
-            else if (gameType2 == GameModel.GameType.NewYear)
+            else if (gameType2 == GameModel.GameType.Blitz)
             {
                 ProtoWriter.WriteInt32(5, writer);
             }
-            else if (gameType2 == GameModel.GameType.Rush)
+            else if (gameType2 == GameModel.GameType.Lazy)
             {
                 ProtoWriter.WriteInt32(6, writer);
             }
-            else if (gameType2 == GameModel.GameType.Valentine)
+            else if (gameType2 == GameModel.GameType.Puzzle)
             {
                 ProtoWriter.WriteInt32(7, writer);
             }
@@ -91,28 +93,28 @@ public sealed class GameModelSerializer : TypeModel
         num = obj.GameVersionCode;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(55, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(55, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.Level;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(100, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(100, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         Int64 num2 = obj.Score;
         if (num2 != 0L)
         {
-            ProtoWriter.WriteFieldHeader(200, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(200, WireType.Variant, writer);
             ProtoWriter.WriteInt64(num2, writer);
         }
 
         num = obj.Swaps;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(300, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(300, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
@@ -180,7 +182,7 @@ public sealed class GameModelSerializer : TypeModel
 
     private static GameModel.GameData Read(GameModel.GameData obj, ProtoReader reader)
     {
-        GameModel.GameType gameType = GameModel.GameType.Unknown;
+        GameModel.GameType gameType = GameModel.GameType.None;
         Int32 fieldNumber;
         while ((fieldNumber = reader.ReadFieldHeader()) > 0)
         {
@@ -315,32 +317,32 @@ public sealed class GameModelSerializer : TypeModel
                                                 }
                                                 else
                                                 {
-                                                    gameType = GameModel.GameType.Valentine;
+                                                    gameType = GameModel.GameType.Puzzle;
                                                 }
                                             }
                                             else
                                             {
-                                                gameType = GameModel.GameType.Rush;
+                                                gameType = GameModel.GameType.Lazy;
                                             }
                                         }
                                         else
                                         {
-                                            gameType = GameModel.GameType.NewYear;
+                                            gameType = GameModel.GameType.Blitz;
                                         }
                                     }
                                     else
                                     {
-                                        gameType = GameModel.GameType.Christmas;
+                                        gameType = GameModel.GameType.Timed;
                                     }
                                 }
                                 else
                                 {
-                                    gameType = GameModel.GameType.Independance;
+                                    gameType = GameModel.GameType.Endless;
                                 }
                             }
                             else
                             {
-                                gameType = GameModel.GameType.Blitz;
+                                gameType = GameModel.GameType.AgainstPhone;
                             }
                         }
                         else
@@ -350,7 +352,7 @@ public sealed class GameModelSerializer : TypeModel
                     }
                     else
                     {
-                        gameType = GameModel.GameType.Unknown;
+                        gameType = GameModel.GameType.None;
                     }
                     gameData4.GameType = gameType;
                 }
@@ -371,14 +373,14 @@ public sealed class GameModelSerializer : TypeModel
         int num = obj.ModelVersionCode;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.GameIdCycle;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(50, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(50, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
@@ -434,7 +436,7 @@ public sealed class GameModelSerializer : TypeModel
         Boolean treasuryInspected = obj.TreasuryInspected;
         if (treasuryInspected)
         {
-            ProtoWriter.WriteFieldHeader(210, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(210, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(treasuryInspected, writer);
         }
 
@@ -444,7 +446,7 @@ public sealed class GameModelSerializer : TypeModel
             Int32[] array = treasuryMatrix;
             for (Int32 item = 0; item < array.Length; item++)
             {
-                ProtoWriter.WriteFieldHeader(220, WireType.Varint, writer);
+                ProtoWriter.WriteFieldHeader(220, WireType.Variant, writer);
                 ProtoWriter.WriteInt32(array[item], writer);
             }
         }
@@ -454,7 +456,7 @@ public sealed class GameModelSerializer : TypeModel
             Boolean[] array2 = paidTreasuryMatrix;
             for (Int32 item2 = 0; item2 < array2.Length; item2++)
             {
-                ProtoWriter.WriteFieldHeader(230, WireType.Varint, writer);
+                ProtoWriter.WriteFieldHeader(230, WireType.Variant, writer);
                 ProtoWriter.WriteBoolean(array2[item2], writer);
             }
         }
@@ -462,118 +464,118 @@ public sealed class GameModelSerializer : TypeModel
         Boolean hintsOn = obj.HintsOn;
         if (hintsOn)
         {
-            ProtoWriter.WriteFieldHeader(400, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(400, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(hintsOn, writer);
         }
 
         Boolean musicOn = obj.MusicOn;
         if (musicOn)
         {
-            ProtoWriter.WriteFieldHeader(500, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(500, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(musicOn, writer);
         }
 
         Boolean soundOn = obj.SoundOn;
         if (soundOn)
         {
-            ProtoWriter.WriteFieldHeader(505, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(505, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(soundOn, writer);
         }
 
         Boolean voteComplete = obj.VoteComplete;
         if (voteComplete)
         {
-            ProtoWriter.WriteFieldHeader(550, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(550, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(voteComplete, writer);
         }
 
         Boolean hasVoted = obj.HasVoted;
         if (hasVoted)
         {
-            ProtoWriter.WriteFieldHeader(551, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(551, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(hasVoted, writer);
         }
 
         Boolean voteAchievement = obj.VoteAchievement;
         if (voteAchievement)
         {
-            ProtoWriter.WriteFieldHeader(552, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(552, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(voteAchievement, writer);
         }
 
         Boolean autoLoginGooglePlus = obj.AutoLoginGooglePlus;
         if (autoLoginGooglePlus)
         {
-            ProtoWriter.WriteFieldHeader(600, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(600, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(autoLoginGooglePlus, writer);
         }
 
         Boolean autoLoginFacebook = obj.AutoLoginFacebook;
         if (autoLoginFacebook)
         {
-            ProtoWriter.WriteFieldHeader(610, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(610, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(autoLoginFacebook, writer);
         }
 
         num = obj.ScoresGameType;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(700, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(700, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.SwapsAchievement;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(800, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(800, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.SwapsAchievementUnlocked;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(810, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(810, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
         num = obj.RelaxAchievementUnlocked;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(900, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(900, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.BlitzAchievementUnlocked;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(910, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(910, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.ClassicLevelMax;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(920, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(920, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.ClassicLevelUnlocked;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(930, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(930, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.MaxBlastedGems;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(940, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(940, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.MaxBlastedGemsUnlocked;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(950, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(950, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
@@ -587,20 +589,20 @@ public sealed class GameModelSerializer : TypeModel
         num = obj.Code1;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(2000, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(2000, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
         num = obj.Code2;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(2001, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(2001, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.Code3;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(2002, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(2002, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
     }
@@ -793,7 +795,7 @@ public sealed class GameModelSerializer : TypeModel
                                             {
                                                 SubItemToken token = ProtoReader.StartSubItem(reader);
                                                 list = new List<Boolean>();
-                                                while (ProtoReader.HasSubValue(WireType.Varint, reader))
+                                                while (ProtoReader.HasSubValue(WireType.Variant, reader))
                                                 {
                                                     list.Add(reader.ReadBoolean());
                                                 }
@@ -837,7 +839,7 @@ public sealed class GameModelSerializer : TypeModel
                                         {
                                             SubItemToken token2 = ProtoReader.StartSubItem(reader);
                                             list2 = new List<Int32>();
-                                            while (ProtoReader.HasSubValue(WireType.Varint, reader))
+                                            while (ProtoReader.HasSubValue(WireType.Variant, reader))
                                             {
                                                 list2.Add(reader.ReadInt32());
                                             }
@@ -999,35 +1001,35 @@ public sealed class GameModelSerializer : TypeModel
         Int32 num = obj.GameId;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(50, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(50, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.GameVersionCode;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(55, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(55, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         num = obj.Level;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(100, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(100, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
         Int64 num2 = obj.Score;
         if (num2 != 0L)
         {
-            ProtoWriter.WriteFieldHeader(200, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(200, WireType.Variant, writer);
             ProtoWriter.WriteInt64(num2, writer);
         }
 
         num = obj.Swaps;
         if (num != 0)
         {
-            ProtoWriter.WriteFieldHeader(300, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(300, WireType.Variant, writer);
             ProtoWriter.WriteInt32(num, writer);
         }
 
@@ -1096,39 +1098,39 @@ public sealed class GameModelSerializer : TypeModel
     private static void Write(GameModel.SerializedCell obj, ProtoWriter writer)
     {
         GameModel.CellType cellType = obj.CellType;
-        if (cellType != GameModel.CellType.Gem)
+        if (cellType != GameModel.CellType.None)
         {
-            ProtoWriter.WriteFieldHeader(100, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(100, WireType.Variant, writer);
             GameModel.CellType cellType2 = cellType;
-            if (cellType2 == GameModel.CellType.Gem)
+            if (cellType2 == GameModel.CellType.None)
             {
                 ProtoWriter.WriteInt32(0, writer);
             }
-            else if (cellType2 == GameModel.CellType.Trap)
+            else if (cellType2 == GameModel.CellType.Yellow)
             {
                 ProtoWriter.WriteInt32(1, writer);
             }
-            else if (cellType2 == GameModel.CellType.Key)
+            else if (cellType2 == GameModel.CellType.Red)
             {
                 ProtoWriter.WriteInt32(2, writer);
             }
-            else if (cellType2 == GameModel.CellType.Treasury)
+            else if (cellType2 == GameModel.CellType.Blue)
             {
                 ProtoWriter.WriteInt32(3, writer);
             }
-            else if (cellType2 == GameModel.CellType.Crystall)
+            else if (cellType2 == GameModel.CellType.Purple)
             {
                 ProtoWriter.WriteInt32(4, writer);
             }
-            else if (cellType2 == GameModel.CellType.Sun)
+            else if (cellType2 == GameModel.CellType.Gray)
             {
                 ProtoWriter.WriteInt32(5, writer);
             }
-            else if (cellType2 == GameModel.CellType.Moon)
+            else if (cellType2 == GameModel.CellType.Green)
             {
                 ProtoWriter.WriteInt32(6, writer);
             }
-            else if (cellType2 == GameModel.CellType.Comet)
+            else if (cellType2 == GameModel.CellType.Orange)
             {
                 ProtoWriter.WriteInt32(7, writer);
             }
@@ -1140,41 +1142,41 @@ public sealed class GameModelSerializer : TypeModel
         GameModel.EffectType effectType = obj.EffectType;
         if (effectType != GameModel.EffectType.None)
         {
-            ProtoWriter.WriteFieldHeader(200, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(200, WireType.Variant, writer);
             GameModel.EffectType effectType2 = effectType;
             if (effectType2 == GameModel.EffectType.None)
             {
                 ProtoWriter.WriteInt32(0, writer);
             }
-            else if (effectType2 == GameModel.EffectType.ByRow)
+            else if (effectType2 == GameModel.EffectType.Blast9)
             {
                 ProtoWriter.WriteInt32(1, writer);
             }
-            else if (effectType2 == GameModel.EffectType.ByColumn)
+            else if (effectType2 == GameModel.EffectType.FireLine)
             {
                 ProtoWriter.WriteInt32(2, writer);
             }
-            else if (effectType2 == GameModel.EffectType.Burst)
+            else if (effectType2 == GameModel.EffectType.CrossStars)
             {
                 ProtoWriter.WriteInt32(3, writer);
             }
-            else if (effectType2 == GameModel.EffectType.Crest)
+            else if (effectType2 == GameModel.EffectType.Lightning)
             {
                 ProtoWriter.WriteInt32(4, writer);
             }
-            else if (effectType2 == GameModel.EffectType.Wheel)
+            else if (effectType2 == GameModel.EffectType.GreenPuff)
             {
                 ProtoWriter.WriteInt32(5, writer);
             }
-            else if (effectType2 == GameModel.EffectType.Time)
+            else if (effectType2 == GameModel.EffectType.PurpleSplash)
             {
                 ProtoWriter.WriteInt32(6, writer);
             }
-            else if (effectType2 == GameModel.EffectType.Move)
+            else if (effectType2 == GameModel.EffectType.Prismatic)
             {
                 ProtoWriter.WriteInt32(7, writer);
             }
-            else if (effectType2 == GameModel.EffectType.ChristmasTree)
+            else if (effectType2 == GameModel.EffectType.HyperColor)
             {
                 ProtoWriter.WriteInt32(100, writer);
             }
@@ -1186,28 +1188,28 @@ public sealed class GameModelSerializer : TypeModel
         Int32 additionalTime = obj.AdditionalTime;
         if (additionalTime != 0)
         {
-            ProtoWriter.WriteFieldHeader(300, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(300, WireType.Variant, writer);
             ProtoWriter.WriteInt32(additionalTime, writer);
         }
 
         Boolean isEpic = obj.IsEpic;
         if (isEpic)
         {
-            ProtoWriter.WriteFieldHeader(400, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(400, WireType.Variant, writer);
             ProtoWriter.WriteBoolean(isEpic, writer);
         }
 
         Int32 epicLevel = obj.EpicLevel;
         if (epicLevel != 0)
         {
-            ProtoWriter.WriteFieldHeader(500, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(500, WireType.Variant, writer);
             ProtoWriter.WriteInt32(epicLevel, writer);
         }
     }
 
     private static GameModel.SerializedCell Read(GameModel.SerializedCell obj, ProtoReader reader)
     {
-        GameModel.CellType cellType = GameModel.CellType.Gem;
+        GameModel.CellType cellType = GameModel.CellType.None;
         GameModel.EffectType effectType = GameModel.EffectType.None;
         Int32 fieldNumber;
         while ((fieldNumber = reader.ReadFieldHeader()) > 0)
@@ -1264,42 +1266,42 @@ public sealed class GameModelSerializer : TypeModel
                                                     }
                                                     else
                                                     {
-                                                        effectType = GameModel.EffectType.ChristmasTree;
+                                                        effectType = GameModel.EffectType.HyperColor;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    effectType = GameModel.EffectType.Move;
+                                                    effectType = GameModel.EffectType.Prismatic;
                                                 }
                                             }
                                             else
                                             {
-                                                effectType = GameModel.EffectType.Time;
+                                                effectType = GameModel.EffectType.PurpleSplash;
                                             }
                                         }
                                         else
                                         {
-                                            effectType = GameModel.EffectType.Wheel;
+                                            effectType = GameModel.EffectType.GreenPuff;
                                         }
                                     }
                                     else
                                     {
-                                        effectType = GameModel.EffectType.Crest;
+                                        effectType = GameModel.EffectType.Lightning;
                                     }
                                 }
                                 else
                                 {
-                                    effectType = GameModel.EffectType.Burst;
+                                    effectType = GameModel.EffectType.CrossStars;
                                 }
                             }
                             else
                             {
-                                effectType = GameModel.EffectType.ByColumn;
+                                effectType = GameModel.EffectType.FireLine;
                             }
                         }
                         else
                         {
-                            effectType = GameModel.EffectType.ByRow;
+                            effectType = GameModel.EffectType.Blast9;
                         }
                     }
                     else
@@ -1332,42 +1334,42 @@ public sealed class GameModelSerializer : TypeModel
                                             }
                                             else
                                             {
-                                                cellType = GameModel.CellType.Comet;
+                                                cellType = GameModel.CellType.Orange;
                                             }
                                         }
                                         else
                                         {
-                                            cellType = GameModel.CellType.Moon;
+                                            cellType = GameModel.CellType.Green;
                                         }
                                     }
                                     else
                                     {
-                                        cellType = GameModel.CellType.Sun;
+                                        cellType = GameModel.CellType.Gray;
                                     }
                                 }
                                 else
                                 {
-                                    cellType = GameModel.CellType.Crystall;
+                                    cellType = GameModel.CellType.Purple;
                                 }
                             }
                             else
                             {
-                                cellType = GameModel.CellType.Treasury;
+                                cellType = GameModel.CellType.Blue;
                             }
                         }
                         else
                         {
-                            cellType = GameModel.CellType.Key;
+                            cellType = GameModel.CellType.Red;
                         }
                     }
                     else
                     {
-                        cellType = GameModel.CellType.Trap;
+                        cellType = GameModel.CellType.Yellow;
                     }
                 }
                 else
                 {
-                    cellType = GameModel.CellType.Gem;
+                    cellType = GameModel.CellType.None;
                 }
                 obj.CellType = cellType;
             }
@@ -1377,8 +1379,8 @@ public sealed class GameModelSerializer : TypeModel
 
     private static void Write(GameModel.GameType obj, ProtoWriter writer)
     {
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
-        if (obj == GameModel.GameType.Unknown)
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
+        if (obj == GameModel.GameType.None)
         {
             ProtoWriter.WriteInt32(0, writer);
             return;
@@ -1388,32 +1390,32 @@ public sealed class GameModelSerializer : TypeModel
             ProtoWriter.WriteInt32(1, writer);
             return;
         }
-        if (obj == GameModel.GameType.Blitz)
+        if (obj == GameModel.GameType.AgainstPhone)
         {
             ProtoWriter.WriteInt32(2, writer);
             return;
         }
-        if (obj == GameModel.GameType.Independance)
+        if (obj == GameModel.GameType.Endless)
         {
             ProtoWriter.WriteInt32(3, writer);
             return;
         }
-        if (obj == GameModel.GameType.Christmas)
+        if (obj == GameModel.GameType.Timed)
         {
             ProtoWriter.WriteInt32(4, writer);
             return;
         }
-        if (obj == GameModel.GameType.NewYear)
+        if (obj == GameModel.GameType.Blitz)
         {
             ProtoWriter.WriteInt32(5, writer);
             return;
         }
-        if (obj == GameModel.GameType.Rush)
+        if (obj == GameModel.GameType.Lazy)
         {
             ProtoWriter.WriteInt32(6, writer);
             return;
         }
-        if (obj == GameModel.GameType.Valentine)
+        if (obj == GameModel.GameType.Puzzle)
         {
             ProtoWriter.WriteInt32(7, writer);
             return;
@@ -1444,32 +1446,32 @@ public sealed class GameModelSerializer : TypeModel
                                     }
                                     else
                                     {
-                                        return GameModel.GameType.Valentine;
+                                        return GameModel.GameType.Puzzle;
                                     }
                                 }
                                 else
                                 {
-                                    return GameModel.GameType.Rush;
+                                    return GameModel.GameType.Lazy;
                                 }
                             }
                             else
                             {
-                                return GameModel.GameType.NewYear;
+                                return GameModel.GameType.Blitz;
                             }
                         }
                         else
                         {
-                            return GameModel.GameType.Christmas;
+                            return GameModel.GameType.Timed;
                         }
                     }
                     else
                     {
-                        return GameModel.GameType.Independance;
+                        return GameModel.GameType.Endless;
                     }
                 }
                 else
                 {
-                    return GameModel.GameType.Blitz;
+                    return GameModel.GameType.AgainstPhone;
                 }
             }
             else
@@ -1479,7 +1481,7 @@ public sealed class GameModelSerializer : TypeModel
         }
         else
         {
-            return GameModel.GameType.Unknown;
+            return GameModel.GameType.None;
         }
         return default(GameModel.GameType);
     }
@@ -1487,41 +1489,41 @@ public sealed class GameModelSerializer : TypeModel
     private static void Write(KeyValuePair<GameModel.EffectType, Int32> obj, ProtoWriter writer)
     {
         GameModel.EffectType key = obj.Key;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         GameModel.EffectType effectType = key;
         if (effectType == GameModel.EffectType.None)
         {
             ProtoWriter.WriteInt32(0, writer);
         }
-        else if (effectType == GameModel.EffectType.ByRow)
+        else if (effectType == GameModel.EffectType.Blast9)
         {
             ProtoWriter.WriteInt32(1, writer);
         }
-        else if (effectType == GameModel.EffectType.ByColumn)
+        else if (effectType == GameModel.EffectType.FireLine)
         {
             ProtoWriter.WriteInt32(2, writer);
         }
-        else if (effectType == GameModel.EffectType.Burst)
+        else if (effectType == GameModel.EffectType.CrossStars)
         {
             ProtoWriter.WriteInt32(3, writer);
         }
-        else if (effectType == GameModel.EffectType.Crest)
+        else if (effectType == GameModel.EffectType.Lightning)
         {
             ProtoWriter.WriteInt32(4, writer);
         }
-        else if (effectType == GameModel.EffectType.Wheel)
+        else if (effectType == GameModel.EffectType.GreenPuff)
         {
             ProtoWriter.WriteInt32(5, writer);
         }
-        else if (effectType == GameModel.EffectType.Time)
+        else if (effectType == GameModel.EffectType.PurpleSplash)
         {
             ProtoWriter.WriteInt32(6, writer);
         }
-        else if (effectType == GameModel.EffectType.Move)
+        else if (effectType == GameModel.EffectType.Prismatic)
         {
             ProtoWriter.WriteInt32(7, writer);
         }
-        else if (effectType == GameModel.EffectType.ChristmasTree)
+        else if (effectType == GameModel.EffectType.HyperColor)
         {
             ProtoWriter.WriteInt32(100, writer);
         }
@@ -1530,7 +1532,7 @@ public sealed class GameModelSerializer : TypeModel
             ProtoWriter.ThrowEnumException(writer, effectType);
         }
         int value = obj.Value;
-        ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
         ProtoWriter.WriteInt32(value, writer);
     }
 
@@ -1577,42 +1579,42 @@ public sealed class GameModelSerializer : TypeModel
                                                 }
                                                 else
                                                 {
-                                                    key = GameModel.EffectType.ChristmasTree;
+                                                    key = GameModel.EffectType.HyperColor;
                                                 }
                                             }
                                             else
                                             {
-                                                key = GameModel.EffectType.Move;
+                                                key = GameModel.EffectType.Prismatic;
                                             }
                                         }
                                         else
                                         {
-                                            key = GameModel.EffectType.Time;
+                                            key = GameModel.EffectType.PurpleSplash;
                                         }
                                     }
                                     else
                                     {
-                                        key = GameModel.EffectType.Wheel;
+                                        key = GameModel.EffectType.GreenPuff;
                                     }
                                 }
                                 else
                                 {
-                                    key = GameModel.EffectType.Crest;
+                                    key = GameModel.EffectType.Lightning;
                                 }
                             }
                             else
                             {
-                                key = GameModel.EffectType.Burst;
+                                key = GameModel.EffectType.CrossStars;
                             }
                         }
                         else
                         {
-                            key = GameModel.EffectType.ByColumn;
+                            key = GameModel.EffectType.FireLine;
                         }
                     }
                     else
                     {
-                        key = GameModel.EffectType.ByRow;
+                        key = GameModel.EffectType.Blast9;
                     }
                 }
                 else
@@ -1629,11 +1631,11 @@ public sealed class GameModelSerializer : TypeModel
     {
         Int32 key = obj.Key;
         {
-            ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+            ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
             ProtoWriter.WriteInt32(key, writer);
         }
         Int32 value = obj.Value;
-        ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
         ProtoWriter.WriteInt32(value, writer);
     }
 
@@ -1667,9 +1669,9 @@ public sealed class GameModelSerializer : TypeModel
     private static void Write(KeyValuePair<GameModel.GameType, GameModel.GameData> obj, ProtoWriter writer)
     {
         GameModel.GameType key = obj.Key;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         GameModel.GameType gameType = key;
-        if (gameType == GameModel.GameType.Unknown)
+        if (gameType == GameModel.GameType.None)
         {
             ProtoWriter.WriteInt32(0, writer);
         }
@@ -1677,27 +1679,27 @@ public sealed class GameModelSerializer : TypeModel
         {
             ProtoWriter.WriteInt32(1, writer);
         }
-        else if (gameType == GameModel.GameType.Blitz)
+        else if (gameType == GameModel.GameType.AgainstPhone)
         {
             ProtoWriter.WriteInt32(2, writer);
         }
-        else if (gameType == GameModel.GameType.Independance)
+        else if (gameType == GameModel.GameType.Endless)
         {
             ProtoWriter.WriteInt32(3, writer);
         }
-        else if (gameType == GameModel.GameType.Christmas)
+        else if (gameType == GameModel.GameType.Timed)
         {
             ProtoWriter.WriteInt32(4, writer);
         }
-        else if (gameType == GameModel.GameType.NewYear)
+        else if (gameType == GameModel.GameType.Blitz)
         {
             ProtoWriter.WriteInt32(5, writer);
         }
-        else if (gameType == GameModel.GameType.Rush)
+        else if (gameType == GameModel.GameType.Lazy)
         {
             ProtoWriter.WriteInt32(6, writer);
         }
-        else if (gameType == GameModel.GameType.Valentine)
+        else if (gameType == GameModel.GameType.Puzzle)
         {
             ProtoWriter.WriteInt32(7, writer);
         }
@@ -1747,32 +1749,32 @@ public sealed class GameModelSerializer : TypeModel
                                                     }
                                                     else
                                                     {
-                                                        key = GameModel.GameType.Valentine;
+                                                        key = GameModel.GameType.Puzzle;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    key = GameModel.GameType.Rush;
+                                                    key = GameModel.GameType.Lazy;
                                                 }
                                             }
                                             else
                                             {
-                                                key = GameModel.GameType.NewYear;
+                                                key = GameModel.GameType.Blitz;
                                             }
                                         }
                                         else
                                         {
-                                            key = GameModel.GameType.Christmas;
+                                            key = GameModel.GameType.Timed;
                                         }
                                     }
                                     else
                                     {
-                                        key = GameModel.GameType.Independance;
+                                        key = GameModel.GameType.Endless;
                                     }
                                 }
                                 else
                                 {
-                                    key = GameModel.GameType.Blitz;
+                                    key = GameModel.GameType.AgainstPhone;
                                 }
                             }
                             else
@@ -1782,7 +1784,7 @@ public sealed class GameModelSerializer : TypeModel
                         }
                         else
                         {
-                            key = GameModel.GameType.Unknown;
+                            key = GameModel.GameType.None;
                         }
                         break;
                     }
@@ -1810,9 +1812,9 @@ public sealed class GameModelSerializer : TypeModel
     private static void Write(KeyValuePair<GameModel.GameType, GameModel.ScoreData> obj, ProtoWriter writer)
     {
         GameModel.GameType key = obj.Key;
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         GameModel.GameType gameType = key;
-        if (gameType == GameModel.GameType.Unknown)
+        if (gameType == GameModel.GameType.None)
         {
             ProtoWriter.WriteInt32(0, writer);
         }
@@ -1820,27 +1822,27 @@ public sealed class GameModelSerializer : TypeModel
         {
             ProtoWriter.WriteInt32(1, writer);
         }
-        else if (gameType == GameModel.GameType.Blitz)
+        else if (gameType == GameModel.GameType.AgainstPhone)
         {
             ProtoWriter.WriteInt32(2, writer);
         }
-        else if (gameType == GameModel.GameType.Independance)
+        else if (gameType == GameModel.GameType.Endless)
         {
             ProtoWriter.WriteInt32(3, writer);
         }
-        else if (gameType == GameModel.GameType.Christmas)
+        else if (gameType == GameModel.GameType.Timed)
         {
             ProtoWriter.WriteInt32(4, writer);
         }
-        else if (gameType == GameModel.GameType.NewYear)
+        else if (gameType == GameModel.GameType.Blitz)
         {
             ProtoWriter.WriteInt32(5, writer);
         }
-        else if (gameType == GameModel.GameType.Rush)
+        else if (gameType == GameModel.GameType.Lazy)
         {
             ProtoWriter.WriteInt32(6, writer);
         }
-        else if (gameType == GameModel.GameType.Valentine)
+        else if (gameType == GameModel.GameType.Puzzle)
         {
             ProtoWriter.WriteInt32(7, writer);
         }
@@ -1890,32 +1892,32 @@ public sealed class GameModelSerializer : TypeModel
                                                     }
                                                     else
                                                     {
-                                                        key = GameModel.GameType.Valentine;
+                                                        key = GameModel.GameType.Puzzle;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    key = GameModel.GameType.Rush;
+                                                    key = GameModel.GameType.Lazy;
                                                 }
                                             }
                                             else
                                             {
-                                                key = GameModel.GameType.NewYear;
+                                                key = GameModel.GameType.Blitz;
                                             }
                                         }
                                         else
                                         {
-                                            key = GameModel.GameType.Christmas;
+                                            key = GameModel.GameType.Timed;
                                         }
                                     }
                                     else
                                     {
-                                        key = GameModel.GameType.Independance;
+                                        key = GameModel.GameType.Endless;
                                     }
                                 }
                                 else
                                 {
-                                    key = GameModel.GameType.Blitz;
+                                    key = GameModel.GameType.AgainstPhone;
                                 }
                             }
                             else
@@ -1925,7 +1927,7 @@ public sealed class GameModelSerializer : TypeModel
                         }
                         else
                         {
-                            key = GameModel.GameType.Unknown;
+                            key = GameModel.GameType.None;
                         }
                         break;
                     }
@@ -1952,36 +1954,36 @@ public sealed class GameModelSerializer : TypeModel
 
     private static void Write(GameModel.CellType obj, ProtoWriter writer)
     {
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
-        if (obj == GameModel.CellType.Gem)
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
+        if (obj == GameModel.CellType.None)
         {
             ProtoWriter.WriteInt32(0, writer);
         }
-        else if (obj == GameModel.CellType.Trap)
+        else if (obj == GameModel.CellType.Yellow)
         {
             ProtoWriter.WriteInt32(1, writer);
         }
-        else if (obj == GameModel.CellType.Key)
+        else if (obj == GameModel.CellType.Red)
         {
             ProtoWriter.WriteInt32(2, writer);
         }
-        else if (obj == GameModel.CellType.Treasury)
+        else if (obj == GameModel.CellType.Blue)
         {
             ProtoWriter.WriteInt32(3, writer);
         }
-        else if (obj == GameModel.CellType.Crystall)
+        else if (obj == GameModel.CellType.Purple)
         {
             ProtoWriter.WriteInt32(4, writer);
         }
-        else if (obj == GameModel.CellType.Sun)
+        else if (obj == GameModel.CellType.Gray)
         {
             ProtoWriter.WriteInt32(5, writer);
         }
-        else if (obj == GameModel.CellType.Moon)
+        else if (obj == GameModel.CellType.Green)
         {
             ProtoWriter.WriteInt32(6, writer);
         }
-        else if (obj == GameModel.CellType.Comet)
+        else if (obj == GameModel.CellType.Orange)
         {
             ProtoWriter.WriteInt32(7, writer);
         }
@@ -2014,90 +2016,90 @@ public sealed class GameModelSerializer : TypeModel
                                     }
                                     else
                                     {
-                                        return GameModel.CellType.Comet;
+                                        return GameModel.CellType.Orange;
                                     }
                                 }
                                 else
                                 {
-                                    return GameModel.CellType.Moon;
+                                    return GameModel.CellType.Green;
                                 }
                             }
                             else
                             {
-                                return GameModel.CellType.Sun;
+                                return GameModel.CellType.Gray;
                             }
                         }
                         else
                         {
-                            return GameModel.CellType.Crystall;
+                            return GameModel.CellType.Purple;
                         }
                     }
                     else
                     {
-                        return GameModel.CellType.Treasury;
+                        return GameModel.CellType.Blue;
                     }
                 }
                 else
                 {
-                    return GameModel.CellType.Key;
+                    return GameModel.CellType.Red;
                 }
             }
             else
             {
-                return GameModel.CellType.Trap;
+                return GameModel.CellType.Yellow;
             }
         }
         else
         {
-            return GameModel.CellType.Gem;
+            return GameModel.CellType.None;
         }
         return default(GameModel.CellType);
     }
 
     private static void Write(GameModel.EffectType obj, ProtoWriter writer)
     {
-        ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
         if (obj == GameModel.EffectType.None)
         {
             ProtoWriter.WriteInt32(0, writer);
             return;
         }
-        if (obj == GameModel.EffectType.ByRow)
+        if (obj == GameModel.EffectType.Blast9)
         {
             ProtoWriter.WriteInt32(1, writer);
             return;
         }
-        if (obj == GameModel.EffectType.ByColumn)
+        if (obj == GameModel.EffectType.FireLine)
         {
             ProtoWriter.WriteInt32(2, writer);
             return;
         }
-        if (obj == GameModel.EffectType.Burst)
+        if (obj == GameModel.EffectType.CrossStars)
         {
             ProtoWriter.WriteInt32(3, writer);
             return;
         }
-        if (obj == GameModel.EffectType.Crest)
+        if (obj == GameModel.EffectType.Lightning)
         {
             ProtoWriter.WriteInt32(4, writer);
             return;
         }
-        if (obj == GameModel.EffectType.Wheel)
+        if (obj == GameModel.EffectType.GreenPuff)
         {
             ProtoWriter.WriteInt32(5, writer);
             return;
         }
-        if (obj == GameModel.EffectType.Time)
+        if (obj == GameModel.EffectType.PurpleSplash)
         {
             ProtoWriter.WriteInt32(6, writer);
             return;
         }
-        if (obj == GameModel.EffectType.Move)
+        if (obj == GameModel.EffectType.Prismatic)
         {
             ProtoWriter.WriteInt32(7, writer);
             return;
         }
-        if (obj == GameModel.EffectType.ChristmasTree)
+        if (obj == GameModel.EffectType.HyperColor)
         {
             ProtoWriter.WriteInt32(100, writer);
             return;
@@ -2130,42 +2132,42 @@ public sealed class GameModelSerializer : TypeModel
                                         }
                                         else
                                         {
-                                            return GameModel.EffectType.ChristmasTree;
+                                            return GameModel.EffectType.HyperColor;
                                         }
                                     }
                                     else
                                     {
-                                        return GameModel.EffectType.Move;
+                                        return GameModel.EffectType.Prismatic;
                                     }
                                 }
                                 else
                                 {
-                                    return GameModel.EffectType.Time;
+                                    return GameModel.EffectType.PurpleSplash;
                                 }
                             }
                             else
                             {
-                                return GameModel.EffectType.Wheel;
+                                return GameModel.EffectType.GreenPuff;
                             }
                         }
                         else
                         {
-                            return GameModel.EffectType.Crest;
+                            return GameModel.EffectType.Lightning;
                         }
                     }
                     else
                     {
-                        return GameModel.EffectType.Burst;
+                        return GameModel.EffectType.CrossStars;
                     }
                 }
                 else
                 {
-                    return GameModel.EffectType.ByColumn;
+                    return GameModel.EffectType.FireLine;
                 }
             }
             else
             {
-                return GameModel.EffectType.ByRow;
+                return GameModel.EffectType.Blast9;
             }
         }
         else
@@ -2180,7 +2182,7 @@ public sealed class GameModelSerializer : TypeModel
         return Array.IndexOf<Type>(knownTypes, type);
     }
 
-    protected internal override void Serialize(int key, object value, ProtoWriter dest)
+    protected override void Serialize(int key, object value, ProtoWriter dest)
     {
         switch (key)
         {
@@ -2223,7 +2225,7 @@ public sealed class GameModelSerializer : TypeModel
         }
     }
 
-    protected internal override object Deserialize(int key, object value, ProtoReader source)
+    protected override object Deserialize(int key, object value, ProtoReader source)
     {
         switch (key)
         {
