@@ -34,6 +34,7 @@ namespace GameModel
         GreenPuff = 5,
         PurpleSplash = 6,
         Prismatic = 7,
+        Random = 8,
         HyperColor = 100
     }
 }

@@ -172,9 +172,9 @@ namespace Assets.Scripts
                 playerModel.SwapsAchievementUnlocked = playerModel.SwapsAchievement;
             }
 
-            UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_RELAX_1", GameType.Relax, 1000000, ref playerModel.RelaxAchievementUnlocked);
-            UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_RELAX_2", GameType.Relax, 5000000, ref playerModel.RelaxAchievementUnlocked);
-            UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_RELAX_3", GameType.Relax, 50000000, ref playerModel.RelaxAchievementUnlocked);
+            UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_RELAX_1", GameType.Lazy, 1000000, ref playerModel.RelaxAchievementUnlocked);
+            UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_RELAX_2", GameType.Lazy, 5000000, ref playerModel.RelaxAchievementUnlocked);
+            UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_RELAX_3", GameType.Lazy, 50000000, ref playerModel.RelaxAchievementUnlocked);
             UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_BLITZ_1", GameType.Blitz, 500000, ref playerModel.BlitzAchievementUnlocked);
             UnlockScoreAchievement(playerModel, "ACHIEVEMENT_ID_BLITZ_2", GameType.Blitz, 1000000, ref playerModel.BlitzAchievementUnlocked);
 
@@ -214,16 +214,16 @@ namespace Assets.Scripts
                     case GameType.Blitz:
                         controller.Call("saveScore", version0 ? "LEADERBOARD_ID_BLITZ_V1" : "LEADERBOARD_ID_BLITZ", scoreRow.Score);
                         break;
-                    case GameType.Relax:
+                    case GameType.Lazy:
                         controller.Call("saveScore", version0 ? "LEADERBOARD_ID_RELAX_V1" : "LEADERBOARD_ID_RELAX", scoreRow.Score);
                         break;
                     case GameType.Classic:
                         controller.Call("saveScore", version0 ? "LEADERBOARD_ID_CLASSIC_V1" : "LEADERBOARD_ID_CLASSIC", scoreRow.Score);
                         break;
-                    case GameType.FreeStyle:
+                    case GameType.Endless:
                         controller.Call("saveScore", version0 ? "LEADERBOARD_ID_FREESTYLE_V1" : "LEADERBOARD_ID_FREESTYLE", scoreRow.Score);
                         break;
-                    case GameType.Lightning:
+                    case GameType.Timed:
                         controller.Call("saveScore", "LEADERBOARD_ID_LIGHTNING", scoreRow.Score);
                         break;
                 }

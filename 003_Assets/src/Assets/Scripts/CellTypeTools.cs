@@ -5,17 +5,17 @@ namespace Assets.Scripts
 {
     public static class CellTypeTools
     {
-        public static bool IsGem(CellType cellType)
+        public static bool IsGem(this CellType cellType)
         {
             switch (cellType)
             {
                 case CellType.Orange:
                 case CellType.Red:
                 case CellType.Blue:
-                case CellType.Pink:
-                case CellType.White:
+                case CellType.Purple:
+                case CellType.Gray:
                 case CellType.Green:
-                case CellType.Gold:
+                case CellType.Yellow:
                     return true;
 
                 default:
@@ -23,7 +23,7 @@ namespace Assets.Scripts
             }
         }
 
-        public static Color GetColor(CellType cellType)
+        public static Color GetColor(this CellType cellType)
         {
             switch (cellType)
             {
@@ -33,13 +33,13 @@ namespace Assets.Scripts
                     return new Color32(255, 131, 131, 255);
                 case CellType.Blue:
                     return new Color32(145, 148, 255, 255);
-                case CellType.Pink:
+                case CellType.Purple:
                     return new Color32(255, 53, 218, 255);
-                case CellType.White:
+                case CellType.Gray:
                     return new Color32(240, 240, 240, 255);
                 case CellType.Green:
                     return new Color32(44, 255, 114, 255);
-                case CellType.Gold:
+                case CellType.Yellow:
                     return new Color32(253, 164, 66, 255);
 
                 default:
@@ -47,17 +47,17 @@ namespace Assets.Scripts
             }
         }
 
-        public static bool HasHints(GameType gameType)
+        public static bool HasHints(this GameType gameType)
         {
             return true;
         }
 
-        public static float HintDelayTime(GameType gameType)
+        public static float HintDelayTime(this GameType gameType)
         {
             switch (gameType)
             {
-                case GameType.Timed1Min:
-                case GameType.Timed2Min:
+                case GameType.Blitz:
+                case GameType.Timed:
                     return 10f;
             }
 

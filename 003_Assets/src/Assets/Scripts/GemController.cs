@@ -351,7 +351,7 @@ namespace Assets.Scripts
                         position, 
                         new Vector3(48, 48, 50),
                         100, UnityEngine.Color.white, 
-                        CellType == GameModel.CellType.White ? 
+                        CellType == GameModel.CellType.Gray ? 
                         new Color32(115, 149, 159, 255) : CellTypeTools.GetColor(CellType));
 
                     timeLabelDescriptor.Label.text = StringPool.GetScoreNumber(AdditionalTime);

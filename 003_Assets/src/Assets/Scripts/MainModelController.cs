@@ -393,7 +393,7 @@ namespace Assets.Scripts
 
             this.LevelModel.SaveGame();
             
-            if (this.LevelModel.GameType == GameType.TM)
+            if (this.LevelModel.GameType == GameType.Timed)
             {
                 this.LevelModel.ReportScoreFromGame();
             }
@@ -554,7 +554,7 @@ namespace Assets.Scripts
             this.LoadGameContainer.transform.localPosition = new Vector3(1000, 0, 0);
             TweenPosition.Begin(this.LoadGameContainer, 0.5f, Vector3.zero);
             this.StartCoroutine(this.PlaySlideIn(0.5f));
-            this.LabelLoadGameType.text = ScoresController.GetMode(gameType);
+            this.LabelLoadGameType.text = ScoreController.GetMode(gameType);
             this.GameState = GameState.LoadGame;
             return true;
         }

@@ -187,17 +187,14 @@ namespace Assets.Scripts
                 case GameType.Endless:
                     return "MODE:\nENDLESS";
 
-                case GameType.Relaxing:
+                case GameType.Lazy:
                     return "MODE:\nRELAXING";
 
-                case GameType.VersusPhone:
+                case GameType.AgainstPhone:
                     return "MODE:\nVS PHONE";
 
                 case GameType.Blitz:
                     return "MODE:\nBLITZ";
-
-                case GameType.CampaignClassic:
-                    return "MODE:\nCLASSIC";
 
                 case GameType.Puzzle:
                     return "MODE:\nPUZZLE";

@@ -248,7 +248,7 @@ namespace Assets.Scripts
                 int emptyBefore = 0;
                 for (y = 0; y < GridModel.FieldSize; y++)
                 {
-                    if (cells[y][x].CellType != CellType.Empty)
+                    if (cells[y][x].CellType != CellType.None)
                         break;
 
                     emptyBefore++;
@@ -256,7 +256,7 @@ namespace Assets.Scripts
                 }
                 for (y = 0; y < GridModel.FieldSize; y++)
                 {
-                    if (cells[y][x].CellType == CellType.Empty)
+                    if (cells[y][x].CellType == CellType.None)
                     {
                         var delay = fullRespawn ? 0.1f : (emptyBefore - GridModel.FieldSize) * 0.2f;
                         var type = levelModel.GemTypes[RandomHelper.Index(levelModel.GemTypes.Length, levelModel.IsSkillzGame)];
@@ -467,7 +467,7 @@ namespace Assets.Scripts
             var effectType = cells[y][x].EffectType;
             if (level >= 0 && level < 7)
             {
-                effectType = (controller.CellType != CellType.EffectPrismatic) ? EffectTypeTools.Get(controller.CellType) : (EffectType)UnityEngine.Random.Range((int)EffectType.Blast9, (int)EffectType.Random);
+                effectType = (controller.CellType != CellType.Gray) ? EffectTypeTools.Get(controller.CellType) : (EffectType)UnityEngine.Random.Range((int)EffectType.Blast9, (int)EffectType.Random);
             }
             else if (effectType == EffectType.Random)
             {
@@ -583,7 +583,7 @@ namespace Assets.Scripts
                         DoEffectFireLine(x, effectY, false);
                     }
                     break;
-                case EffectType.YellowSpiral:
+                case EffectType.CrossStars:
                     DoEffectYellowSpirals(x, y, true);
                     for (int i = 0; i < ScoresController.TrophyEffects(epicLevel) - 1; i++)
                     {

@@ -153,7 +153,7 @@ namespace Assets.Scripts
 
 		private GameModel.CellType GetType(int x, int y, int originalX, int originalY)
 		{
-            return x >= 0 && x < GridModel.FieldSize && y >= 0 && y < GridModel.FieldSize && (x != originalX || y != originalY) && cells[y][x].EffectType != GameModel.EffectType.Prismatic ? cells[y][x].CellType : GameModel.CellType.Empty;
+            return x >= 0 && x < GridModel.FieldSize && y >= 0 && y < GridModel.FieldSize && (x != originalX || y != originalY) && cells[y][x].EffectType != GameModel.EffectType.Prismatic ? cells[y][x].CellType : GameModel.CellType.None;
 		}
 	}
 }

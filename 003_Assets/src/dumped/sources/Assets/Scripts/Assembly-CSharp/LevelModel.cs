@@ -235,7 +235,7 @@ namespace Assets.Scripts
         {
             if (this.GameType == GameType.Blitz)
                 this.timeToLose = 60f;
-            else if (this.GameType == GameType.Competition)
+            else if (this.GameType == GameType.Timed)
                 this.timeToLose = 300f;
             else
                 this.timeToLose = 0.0f;
@@ -274,10 +274,10 @@ namespace Assets.Scripts
         {
             switch (this.GameType)
             {
-                case GameType.BrainTraining:
-                case GameType.Relax:
-                case GameType.Competition:
-                case GameType.SinglePlay:
+                case GameType.Puzzle:
+                case GameType.Lazy:
+                case GameType.Timed:
+                case GameType.Endless:
                     this.Restart();
                     break;
                 case GameType.Classic:
@@ -293,7 +293,7 @@ namespace Assets.Scripts
             if (!this.IsSkillzGame)
             {
                 ScoresIntegrationHelper.ReportScoreFromGame(this.GameType, this.PlayerModel.Current.Score);
-                if (this.GameType == GameType.Blitz || this.GameType == GameType.Classic || this.GameType == GameType.Competition)
+                if (this.GameType == GameType.Blitz || this.GameType == GameType.Classic || this.GameType == GameType.Timed)
                     ScoresIntegrationHelper.ShareScore(this.GameType, this.PlayerModel.Current.Score);
             }
             this.ScoreController.UpdateGameOver(reason);
