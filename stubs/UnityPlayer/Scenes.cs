@@ -196,6 +196,7 @@ namespace UnityPlayer
             main.GameContent = new[] { hud };
             main.LabelBottomInfo = Label("LabelBottomInfo", uiRoot, "JeweLife").gameObject;
             main.LoadingWebLabel = Label("LoadingWebLabel", uiRoot, "LOADING...").gameObject;
+            main.LoadingWebLabel.SetActive(false);
             main.PauseButton = Button("ButtonPause", hud);
 
             main.MainMenuPanel = Node("MainMenuPanel", uiRoot);
