@@ -34,6 +34,9 @@ namespace UnityPlayer
         public void Start()
         {
             Host.Reset();
+            JavaGameServicesController.Reset();
+            JavaBillingController.Reset();
+            Facebook.FB.Reset();
             ResetStatics(typeof(SerializationHelper));
             var seed = Environment.GetEnvironmentVariable("JEWELIFE_SEED");
             UnityEngine.Random.seed = string.IsNullOrEmpty(seed) ? Environment.TickCount : int.Parse(seed, CultureInfo.InvariantCulture);
