@@ -11,24 +11,9 @@ namespace Assets.Scripts
         #region Constants and Fields
 
         /// <summary>
-        /// The banner object (this object's child, or this object itself).
+        /// The banner placeholder object.
         /// </summary>
         public GameObject Banner;
-
-        #endregion
-
-        #region Properties
-
-        /// <summary>
-        /// The object shown or hidden: Banner, or this object when Banner is not set.
-        /// </summary>
-        private GameObject BannerObject
-        {
-            get
-            {
-                return this.Banner != null ? this.Banner : this.gameObject;
-            }
-        }
 
         #endregion
 
@@ -39,7 +24,7 @@ namespace Assets.Scripts
         /// </summary>
         public void DisableAds()
         {
-            NGUITools.SetActive(this.BannerObject, false);
+            NGUITools.SetActive(this.Banner, false);
         }
 
         #endregion
@@ -48,7 +33,7 @@ namespace Assets.Scripts
 
         private void Start()
         {
-            NGUITools.SetActive(this.BannerObject, !AdsTurnedOff(SerializationHelper.PlayerModel));
+            NGUITools.SetActive(this.Banner, !AdsTurnedOff(SerializationHelper.PlayerModel));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Globalization;
 using System.Text;
@@ -39,8 +38,6 @@ namespace Assets.Scripts
         /// </summary>
         private static readonly string[] colorNames = new[] { "YEL", "RED", "BLU", "PUR", "GRY", "GRN", "ORA" };
 
-        private static readonly string[] spriteNames = new string[TrophyCount * TrophyCount];
-
         /// <summary>
         /// Panel of the screen, hidden while the screen is off.
         /// </summary>
@@ -71,14 +68,7 @@ namespace Assets.Scripts
         /// </summary>
         public UILabel[] TreasuryRows;
 
-        /// <summary>
-        /// Summary of the treasury: how many of the 49 gems the player owns (optional).
-        /// </summary>
-        public UILabel LabelTreasuryInfo;
-
         private bool isEnabled;
-
-        private bool buttonsBound;
 
         #endregion
 
@@ -90,7 +80,7 @@ namespace Assets.Scripts
         /// <param name="level">Level, 0 (the rarest) to 6.</param>
         public static string TrophyName(int level)
         {
-            return trophyNames[CheckRange(level, "level")];
+            return trophyNames[level];
         }
 
         /// <summary>
@@ -110,15 +100,7 @@ namespace Assets.Scripts
         /// <returns>The sprite name, e.g. "epic_3_0".</returns>
         public static string GetSpriteName(int gemIndex, int level)
         {
-            var index = CheckRange(level, "level") * TrophyCount + CheckRange(gemIndex, "gemIndex");
-            var name = spriteNames[index];
-            if (name == null)
-            {
-                name = "epic_" + gemIndex.ToString(CultureInfo.InvariantCulture) + "_" + level.ToString(CultureInfo.InvariantCulture);
-                spriteNames[index] = name;
-            }
-
-            return name;
+            return "epic_" + gemIndex.ToString(CultureInfo.InvariantCulture) + "_" + level.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -156,7 +138,7 @@ namespace Assets.Scripts
         /// <returns>1 to 4.</returns>
         public static int TrophyEffects(int epicLevel)
         {
-            return epicLevel == -1 ? 1 : trophyEffects[CheckRange(epicLevel, "epicLevel")];
+            return epicLevel == -1 ? 1 : trophyEffects[epicLevel];
         }
 
         /// <summary>
@@ -164,7 +146,6 @@ namespace Assets.Scripts
         /// </summary>
         public void Enable()
         {
-            this.BindButtons();
             this.isEnabled = true;
 
             this.MenuContainer.transform.localPosition = hiddenPosition;
@@ -193,12 +174,12 @@ namespace Assets.Scripts
 
         private void Start()
         {
-            if (!this.isEnabled)
+            NGUITools.SetActive(this.MenuPanel, false);
+            foreach (var gameTypeButton in this.GameTypeButtons)
             {
-                NGUITools.SetActive(this.MenuPanel, false);
+                var type = gameTypeButton.GameType;
+                UIEventListener.Get(gameTypeButton.Button).onClick = go => this.OnGameTypeClick(type);
             }
-
-            this.BindButtons();
         }
 
         private IEnumerator HidePanel(float slideDuration)
@@ -207,26 +188,6 @@ namespace Assets.Scripts
             if (!this.isEnabled)
             {
                 NGUITools.SetActive(this.MenuPanel, false);
-            }
-        }
-
-        private void BindButtons()
-        {
-            if (this.buttonsBound)
-            {
-                return;
-            }
-
-            this.buttonsBound = true;
-            foreach (var gameTypeButton in this.GameTypeButtons)
-            {
-                var type = gameTypeButton.GameType;
-                var implemented = Array.IndexOf(GameTypeTools.Implemented, type) >= 0;
-                NGUITools.SetActive(gameTypeButton.Button, implemented);
-                if (implemented)
-                {
-                    UIEventListener.Get(gameTypeButton.Button).onClick = go => this.OnGameTypeClick(type);
-                }
             }
         }
 
@@ -243,12 +204,12 @@ namespace Assets.Scripts
         }
 
         /// <summary>
-        /// The mode whose scores are shown: the stored one, or the first mode when none (or no mode with scores) is stored.
+        /// The mode whose scores are shown: the stored one, or the first mode when none is stored.
         /// </summary>
         private static GameType GetScoresGameType(PlayerModel playerModel)
         {
             var gameType = (GameType)playerModel.ScoresGameType;
-            return Array.IndexOf(GameTypeTools.Implemented, gameType) >= 0 ? gameType : GameTypeTools.Implemented[0];
+            return gameType == GameType.None ? GameTypeTools.Implemented[0] : gameType;
         }
 
         private void ShowScores(PlayerModel playerModel, GameType gameType)
@@ -256,9 +217,7 @@ namespace Assets.Scripts
             this.LabelMode.text = ScoreController.GetMode(gameType);
 
             ScoreData scoreData;
-            var rows = playerModel.Scores != null && playerModel.Scores.TryGetValue(gameType, out scoreData) && scoreData != null
-                           ? scoreData.Rows
-                           : null;
+            var rows = playerModel.Scores.TryGetValue(gameType, out scoreData) ? scoreData.Rows : null;
             var levelBased = GameTypeTools.IsLevelBased(gameType);
 
             for (var i = 0; i < this.Rows.Length; i++)
@@ -285,7 +244,6 @@ namespace Assets.Scripts
         /// </summary>
         private void ShowTreasury(PlayerModel playerModel)
         {
-            var owned = 0;
             var line = new StringBuilder();
             for (var level = 0; level < TrophyCount; level++)
             {
@@ -295,28 +253,14 @@ namespace Assets.Scripts
                 {
                     var index = level * TrophyCount + color;
                     var count = playerModel.TreasuryMatrix[index];
-                    var paid = playerModel.PaidTreasuryMatrix[index];
-                    if (count > 0 || paid)
-                    {
-                        owned++;
-                    }
-
                     line.Append("  ").Append(colorNames[color]).Append(' ').Append(count.ToString(CultureInfo.InvariantCulture));
-                    if (paid)
+                    if (playerModel.PaidTreasuryMatrix[index])
                     {
                         line.Append('*');
                     }
                 }
 
-                if (level < this.TreasuryRows.Length)
-                {
-                    this.TreasuryRows[level].text = line.ToString();
-                }
-            }
-
-            if (this.LabelTreasuryInfo)
-            {
-                this.LabelTreasuryInfo.text = string.Format(CultureInfo.InvariantCulture, "TREASURY: {0} OF {1} GEMS", owned, TrophyCount * TrophyCount);
+                this.TreasuryRows[level].text = line.ToString();
             }
         }
 
@@ -328,16 +272,6 @@ namespace Assets.Scripts
             }
 
             return score.ToString("### ### ###", CultureInfo.InvariantCulture).Trim();
-        }
-
-        private static int CheckRange(int value, string name)
-        {
-            if (value < 0 || value >= TrophyCount)
-            {
-                throw new ArgumentOutOfRangeException(name, value, "must be 0 to " + (TrophyCount - 1));
-            }
-
-            return value;
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Facebook;
 using GameModel;
@@ -21,27 +20,18 @@ namespace Assets.Scripts
         public static void ReportScoreFromGame(GameType gameType, long score)
         {
             var leaderboardId = GetLeaderboardId(gameType);
-            if (leaderboardId == null || score <= 0)
+            if (leaderboardId == null)
             {
                 return;
             }
 
-            try
+            var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            var controller = activity.Get<AndroidJavaObject>("gameServicesController");
+
+            if (controller.Call<bool>("isSignedIn"))
             {
-                var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-                var controller = activity.Get<AndroidJavaObject>("gameServicesController");
-
-                if (!controller.Call<bool>("isSignedIn"))
-                {
-                    return;
-                }
-
                 controller.Call("saveScore", leaderboardId, score);
-            }
-            catch (Exception e)
-            {
-                Debug.LogWarning("unity/JeweLife cannot report the score: " + e.Message);
             }
         }
 
@@ -98,20 +88,7 @@ namespace Assets.Scripts
 
         private static void OnShareScoreResult(FBResult result)
         {
-            if (result == null)
-            {
-                return;
-            }
-
-            if (!string.IsNullOrEmpty(result.Error))
-            {
-                Debug.LogWarning("unity/JeweLife sharing the score failed: " + result.Error);
-            }
-            else
-            {
-                Debug.Log("unity/JeweLife score shared: " + result.Text);
-            }
-
+            Debug.Log("unity/JeweLife share score result: " + result.Text + "; Error: " + result.Error);
             result.Dispose();
         }
 

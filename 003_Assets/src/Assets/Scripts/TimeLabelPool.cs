@@ -42,10 +42,6 @@ namespace Assets.Scripts
         /// </summary>
         private readonly List<KeyValuePair<LabelDescriptor, float>> returning = new List<KeyValuePair<LabelDescriptor, float>>();
 
-        private bool initialized;
-
-        private int created;
-
         #endregion
 
         #region Public Methods
@@ -61,19 +57,7 @@ namespace Assets.Scripts
         /// <returns>The shown label.</returns>
         public LabelDescriptor Get(Vector3 position, Vector3 scale, int depth, Color color, Color effectColor)
         {
-            this.Initialize();
-
-            LabelDescriptor descriptor;
-            if (this.pool.Count > 0)
-            {
-                descriptor = this.pool.Pop();
-            }
-            else
-            {
-                Debug.LogWarning(this.name + ": pool is empty, adding a label");
-                descriptor = this.Create();
-            }
-
+            var descriptor = this.pool.Pop();
             this.StopTweens(descriptor);
             NGUITools.SetActive(descriptor.Main, true);
 
@@ -127,9 +111,7 @@ namespace Assets.Scripts
         /// </summary>
         public void CheckPoolSize()
         {
-            this.Initialize();
-
-            if (this.pool.Count + this.returning.Count != this.created)
+            if (this.pool.Count + this.returning.Count != this.InstanceCount)
             {
                 Debug.LogWarning(this.name + ": pool.Count != InstanceCount");
             }
@@ -141,7 +123,13 @@ namespace Assets.Scripts
 
         private void Awake()
         {
-            this.Initialize();
+            for (var i = 0; i < this.InstanceCount; ++i)
+            {
+                var label = NGUITools.AddChild(this.Anchor, this.Label);
+                label.hideFlags = HideFlags.HideInHierarchy;
+                NGUITools.SetActive(label, false);
+                this.pool.Push(new LabelDescriptor(label));
+            }
         }
 
         private void Update()
@@ -158,30 +146,6 @@ namespace Assets.Scripts
                 this.returning.RemoveAt(i);
                 this.Return(descriptor);
             }
-        }
-
-        private void Initialize()
-        {
-            if (this.initialized)
-            {
-                return;
-            }
-
-            this.initialized = true;
-            for (var i = 0; i < this.InstanceCount; ++i)
-            {
-                this.pool.Push(this.Create());
-            }
-        }
-
-        private LabelDescriptor Create()
-        {
-            var label = NGUITools.AddChild(this.Anchor, this.Label);
-            label.hideFlags = HideFlags.HideInHierarchy;
-            NGUITools.SetActive(label, false);
-            ++this.created;
-
-            return new LabelDescriptor(label);
         }
 
         private void StopTweens(LabelDescriptor descriptor)
