@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Assets.Scripts;
 using GameModel;
 using UnityEngine;
@@ -237,7 +238,7 @@ namespace UnityPlayer
             var visible = Host.Objects.Where(o => o.activeInHierarchy && IsOnScreen(o)).ToList();
             var labels = visible.Select(o => o.GetComponent<UILabel>())
                 .Where(l => l != null && !string.IsNullOrEmpty(l.text) && l.color.a > 0.01f && !IsUnder<TimeLabelPool>(l.gameObject));
-            text.AppendLine("labels: " + string.Join(" | ", labels.Select(l => l.text.Replace("\n", " "))));
+            text.AppendLine("labels: " + string.Join(" | ", labels.Select(l => Regex.Replace(l.text, @"\[([0-9a-fA-F]{6}|-)\]", string.Empty).Replace("\n", " "))));
             text.AppendLine("buttons: " + string.Join(" ", visible.Where(o => IsTouchable(o) && o.GetComponent<UIToggle>() == null && o.GetComponent<GemController>() == null).Select(o => o.name)));
             var toggles = visible.Select(o => o.GetComponent<UIToggle>()).Where(t => t != null).ToList();
             if (toggles.Count > 0)
