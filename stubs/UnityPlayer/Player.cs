@@ -272,6 +272,9 @@ namespace UnityPlayer
 
                     text.AppendLine();
                 }
+
+                var hints = visible.Select(o => o.GetComponent<GemController>()).Where(g => g != null && g.Hint.isPlaying);
+                text.AppendLine("hint: " + string.Join(", ", hints.Select(g => g.X + " " + g.Y)));
             }
 
             return text.ToString().TrimEnd();
