@@ -123,7 +123,7 @@ namespace UnityPlayer
             effectsModel.PurpleSplashSound = Clip("PurpleSplashSound");
             effectsModel.PrismaticSound = Clip("PrismaticSound");
 
-            var labels = Node("Labels", gemRoot);
+            var labels = Node("Labels", game, gemRoot.transform.localPosition);
             var scoreLabelPool = labels.AddComponent<ScoreLabelPool>();
             levelModel.ScoreLabelPool = scoreLabelPool;
             scoreLabelPool.Anchor = labels;
