@@ -14,15 +14,6 @@ namespace Tests
     public class BoardTests
     {
         /// <summary>
-        /// A board without a single move (4 colours, period 4, odd rows shifted by 2).
-        /// </summary>
-        private static readonly string[] Still =
-            {
-                "Y R B P Y R B P", "B P Y R B P Y R", "Y R B P Y R B P", "B P Y R B P Y R",
-                "Y R B P Y R B P", "B P Y R B P Y R", "Y R B P Y R B P", "B P Y R B P Y R"
-            };
-
-        /// <summary>
         /// Two moves: `swipe 2 5 up` lines up W W W in row 4, `swipe 7 5 left` G G G in column 6.
         /// </summary>
         private static readonly string[] TwoMoves = Draw(
@@ -30,7 +21,7 @@ namespace Tests
 
         private static string[] Draw(params (int Row, string Text)[] rows)
         {
-            var board = (string[])Still.Clone();
+            var board = (string[])Game.Still.Clone();
             foreach (var (row, text) in rows)
             {
                 board[row] = text;
@@ -123,7 +114,7 @@ namespace Tests
                 Assert.Contains("sound FireLineSound", fire);
                 Assert.Equal(200 + (8 - 3 - 1) * 200, Score(game));
                 var board = Drawn(game);
-                Assert.Equal(Still.Take(4), board.Skip(1).Take(4));
+                Assert.Equal(Game.Still.Take(4), board.Skip(1).Take(4));
 
                 var hyper = game.Run("swipe 7 7 up", "wait 0.6");
                 Assert.Contains("sound PrismaticSound", hyper);
@@ -200,19 +191,19 @@ namespace Tests
         {
             foreach (var type in new[] { GameType.Lazy, GameType.Timed, GameType.Classic, GameType.Blitz })
             {
-                using var game = Start(type, 0, Still);
+                using var game = Start(type, 0, Game.Still);
                 var screen = game.Run("wait 1", "screen");
                 Assert.Contains("NO MORE MOVES", Labels(screen));
                 if (type == GameType.Lazy || type == GameType.Timed)
                 {
                     Assert.Contains("== Playing ==", screen);
-                    Assert.NotEqual(Still, Drawn(game));
+                    Assert.NotEqual(Game.Still, Drawn(game));
                 }
                 else
                 {
                     Assert.Contains("== GameOver ==", screen);
                     Assert.Contains("sound LoseSound", screen);
-                    Assert.Equal(Still, Drawn(game));
+                    Assert.Equal(Game.Still, Drawn(game));
                 }
             }
         }
@@ -331,7 +322,7 @@ namespace Tests
         public void GemsFallIntoHolesAndNewOnesDropInFromTheTop()
         {
             var rows = Draw((0, "Y . B P Y R B P"), (1, "B . Y R B P Y R"), (3, "B P Y R B P . R"), (4, "Y R B P Y R . P"), (5, "B P Y . B P Y R"));
-            var save = Game.SavedGame(GameType.Classic, 0, Still);
+            var save = Game.SavedGame(GameType.Classic, 0, Game.Still);
             foreach (var (x, y) in new[] { (1, 0), (1, 1), (6, 3), (6, 4), (3, 5) })
             {
                 save.Current.Cells[y * 8 + x] = default;
@@ -347,7 +338,7 @@ namespace Tests
             Assert.DoesNotContain('.', string.Concat(board));
             Assert.Equal("PRPRP", Column(board, 3, 1, 5));
             Assert.Equal("BYB", Column(board, 6, 2, 4));
-            Assert.Equal(Still.Skip(6), board.Skip(6));
+            Assert.Equal(Game.Still.Skip(6), board.Skip(6));
         }
 
         [Fact]

@@ -13,6 +13,16 @@ namespace Tests
     /// </summary>
     public sealed class Game : IDisposable
     {
+        /// <summary>
+        /// A board without a single move (4 colours, period 4, odd rows shifted by 2): a game of Classic or Blitz
+        /// restored on it is lost at once, Relax and Timed deal a new board.
+        /// </summary>
+        public static readonly string[] Still =
+            {
+                "Y R B P Y R B P", "B P Y R B P Y R", "Y R B P Y R B P", "B P Y R B P Y R",
+                "Y R B P Y R B P", "B P Y R B P Y R", "Y R B P Y R B P", "B P Y R B P Y R"
+            };
+
         private readonly List<string> output = new List<string>();
 
         private readonly Player player;
@@ -76,8 +86,6 @@ namespace Tests
             var start = Array.FindIndex(lines, l => l.StartsWith("board:"));
             return start < 0 ? null : lines.Skip(start + 1).Take(8).Select(l => l.Substring(6)).ToArray();
         }
-
-        public char Gem(int x, int y) => this.Board()[y][x * 3 + 1];
 
         public char Mark(int x, int y) => this.Board()[y][x * 3 + 2];
 

@@ -15,11 +15,6 @@ namespace Tests
         private const string Even = "B P Y R B P Y R";
 
         /// <summary>
-        /// No move at all: Classic is lost at once.
-        /// </summary>
-        private static readonly string[] NoMoves = { Odd, Even, Odd, Even, Odd, Even, Odd, Even };
-
-        /// <summary>
         /// One move: `swipe 2 4 up` lines up three gray gems in row 3.
         /// </summary>
         private static readonly string[] OneMove = { Odd, Even, Odd, "W W Y R B P Y R", "Y R W P Y R B P", Even, Odd, Even };
@@ -152,7 +147,7 @@ namespace Tests
         [Fact]
         public void GameOverKeepsTheScoreSharesItAndOffersRetry()
         {
-            var save = SavedOnly(GameType.Classic, 5000, NoMoves);
+            var save = SavedOnly(GameType.Classic, 5000, Game.Still);
             save.AutoLoginFacebook = true;
             using var game = new Game(save, facebookName: "Ann");
             game.ToMainMenu();
@@ -208,7 +203,7 @@ namespace Tests
         [Fact]
         public void BackKeyLeavesEveryScreenAndQuitsFromTheMainMenu()
         {
-            using var game = new Game(SavedOnly(GameType.Classic, 5000, NoMoves));
+            using var game = new Game(SavedOnly(GameType.Classic, 5000, Game.Still));
 
             Assert.Equal("== Splash ==", State(game.Run("back", "screen")));
             game.Run("wait 3");
@@ -294,7 +289,7 @@ namespace Tests
         [Fact]
         public void GameOverStaysInTheBackgroundAndItsMenuRemovesTheSavedGame()
         {
-            using var game = new Game(Game.SavedGame(GameType.Classic, 5000, NoMoves));
+            using var game = new Game(Game.SavedGame(GameType.Classic, 5000, Game.Still));
 
             Assert.Equal("== GameOver ==", State(game.Run("wait 6", "screen")));
             Assert.Equal("== GameOver ==", State(game.Run("pause", "resume", "screen")));

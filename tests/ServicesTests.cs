@@ -12,15 +12,6 @@ namespace Tests
     public class ServicesTests
     {
         /// <summary>
-        /// A board without any move: a game of a mode that ends on it is lost as soon as it is restored.
-        /// </summary>
-        private static readonly string[] DeadBoard =
-            {
-                "Y R B P Y R B P", "B P Y R B P Y R", "Y R B P Y R B P", "B P Y R B P Y R",
-                "Y R B P Y R B P", "B P Y R B P Y R", "Y R B P Y R B P", "B P Y R B P Y R"
-            };
-
-        /// <summary>
         /// A board whose only move is `swipe 2 4 up` (three gray gems in row 3).
         /// </summary>
         private static readonly string[] OneMoveBoard =
@@ -147,7 +138,7 @@ namespace Tests
         [Fact]
         public void GooglePlayGetsTheScoresAndAchievementsOfThePlayerGames()
         {
-            var save = Waiting(GameType.Classic, 1234, DeadBoard, Waiting(GameType.Lazy, 0, OneMoveBoard));
+            var save = Waiting(GameType.Classic, 1234, Game.Still, Waiting(GameType.Lazy, 0, OneMoveBoard));
             using var game = new Game(save);
             game.Run("wait 3", "tap ButtonLoginGoogle", "wait 0.5", "tap ButtonPlay", "wait 1", "tap ButtonRelax", "wait 0.6", "tap ButtonLoadGamePlay", "wait 1");
 
@@ -166,7 +157,7 @@ namespace Tests
         [Fact]
         public void FacebookLogsInShowsTheFirstNamePostsTheScoreAtGameOverAndLogsOut()
         {
-            using var game = new Game(Waiting(GameType.Classic, 1234, DeadBoard), facebookName: "Ann");
+            using var game = new Game(Waiting(GameType.Classic, 1234, Game.Still), facebookName: "Ann");
             game.ToMainMenu();
 
             var screen = game.Run("tap ButtonLoginFacebook", "wait 5.5", "screen");
@@ -206,7 +197,7 @@ namespace Tests
         [Fact]
         public void NothingIsSentToServicesThatRefusedTheLogin()
         {
-            var save = Waiting(GameType.Classic, 1234, DeadBoard);
+            var save = Waiting(GameType.Classic, 1234, Game.Still);
             save.SwapsAchievement = 3;
             using var game = new Game(save, refuseGoogle: true);
             game.ToMainMenu();
