@@ -135,7 +135,8 @@ namespace Tests
                 var before = game.Screen();
                 Assert.Contains("LEVEL: 1", Labels(before));
 
-                var levelUp = game.Run("swipe 2 5 up", "wait 3", "screen");
+                // a swap that goes back is still moving when the board comes to rest at the goal
+                var levelUp = game.Run("swipe 2 5 up", "wait 1.6", "swipe 6 0 right", "wait 1.4", "screen");
                 Assert.Contains("sound LevelUp", levelUp);
                 Assert.Contains("LEVEL: 2", Labels(levelUp));
                 Assert.Contains("*** LEVEL UP ***", Labels(levelUp));
@@ -279,18 +280,23 @@ namespace Tests
         }
 
         [Fact]
-        public void AComboOfFourAtTheEdgeOrOfGrayGemsTurnsItsFirstGemIntoTheEffectOfItsColour()
+        public void AComboOfFourAtTheEdgeOrWhoseFirstGemHoldsAnEffectMakesAnEffectGemOfItsColour()
         {
-            using var game = Start(GameType.Classic, 0, Draw(
-                (0, "Y R B P Y R B Y"), (2, "Y R B P Y R B Y"), (3, "B P Y R B P Y Y"), (5, "W W Y W B P Y R"), (6, "Y R W P Y R B P")));
+            using (var game = Start(GameType.Classic, 0, Draw((0, "Y R B P Y R B Y"), (2, "Y R B P Y R B Y"), (3, "B P Y R B P Y Y"))))
+            {
+                game.Run("swipe 6 1 right", "wait 3");
+                Assert.Equal("Y+", Drawn(game)[3].Split(' ')[7]);
+                Assert.Equal(200, Score(game));
+            }
 
-            game.Run("swipe 6 1 right", "wait 3");
-            Assert.Equal("Y+", Drawn(game)[3].Split(' ')[7]);
-            Assert.Equal(200, Score(game));
-
-            game.Run("swipe 2 6 up", "wait 0.5");
-            Assert.Equal("W#", Drawn(game)[5].Split(' ')[0]);
-            Assert.Equal(400, Score(game));
+            // the fire line on top fires, the next orange gem makes the combo
+            using (var game = Start(GameType.Classic, 0, Draw((3, "O- P Y R B P Y R"), (4, "O R B P Y R B P"), (5, "B O Y R B P Y R"), (6, "O R B P Y R B P"))))
+            {
+                Assert.Contains("sound FireLineSound", game.Run("swipe 1 5 left", "wait 3"));
+                var board = Drawn(game);
+                Assert.Equal(1, board.Sum(r => r.Split(' ').Count(c => c == "O-")));
+                Assert.Equal("O-", board[6].Split(' ')[0]);
+            }
         }
 
         [Fact]

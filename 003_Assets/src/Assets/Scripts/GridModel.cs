@@ -70,6 +70,11 @@ namespace Assets.Scripts
         /// </summary>
         private int busyGems;
 
+        /// <summary>
+        /// Gems blocked by a swap.
+        /// </summary>
+        private int blockedGems;
+
         public GridModel(LevelModel levelModel, bool isSkillzGame)
         {
             this.levelModel = levelModel;
@@ -96,11 +101,11 @@ namespace Assets.Scripts
         }
 
         /// <summary>
-        /// The matching controller is done and no gem is in motion.
+        /// The matching controller is done and no gem is in motion or in a swap.
         /// </summary>
         public bool IsReady
         {
-            get { return !isBusy && busyGems == 0; }
+            get { return !isBusy && busyGems == 0 && blockedGems == 0; }
         }
 
         int IGridModel.Width
@@ -468,7 +473,7 @@ namespace Assets.Scripts
         public ComboDescriptor CheckComboCreation(int x, int y)
         {
             var type = cells[y][x].CellType;
-            if (!IsMergeable(x, y, type))
+            if (!IsInLine(x, y, type))
             {
                 return new ComboDescriptor();
             }
@@ -500,6 +505,21 @@ namespace Assets.Scripts
             var length = last - first + 1;
             if (length < 4)
             {
+                return new ComboDescriptor();
+            }
+
+            if (!IsMergeable(x, y, type))
+            {
+                // an effect or epic gem stands first in the line: the line's first plain gem makes the combo,
+                // this gem is destroyed by the caller
+                for (var i = first; i <= last; i++)
+                {
+                    if (IsMergeable(isHorizontal ? i : x, isHorizontal ? y : i, type))
+                    {
+                        CheckComboCreation(isHorizontal ? i : x, isHorizontal ? y : i);
+                        break;
+                    }
+                }
                 return new ComboDescriptor();
             }
 
@@ -681,6 +701,7 @@ namespace Assets.Scripts
         /// </summary>
         public void BlockGem(int x, int y, bool blocked)
         {
+            blockedGems += blocked ? 1 : -1;
             if (blocked)
             {
                 cells[y][x].Flags |= CellFlags.Blocked;
