@@ -160,10 +160,13 @@ namespace Tests
         {
             using (var game = Start(GameType.Blitz, 0, Draw((4, "Wt W B P Y R B P"), (5, "B P W R B P Y G"), (6, "Y R B P Y R G P"), (7, "B P Y R B P G R")), 45f))
             {
-                Assert.Contains("/ | 1:00", game.Screen());
+                var screen = game.Screen();
+                Assert.Contains("/ | 1:00", screen);
+                Assert.Contains("bonus times: 5 at 0 4\n", screen);
                 var start = Clock(game);
                 game.Run("swipe 2 5 up", "wait 1");
                 Assert.InRange(Clock(game), start - 4, start - 3);
+                Assert.DoesNotContain("5 at 0 4", game.Screen());
 
                 var ticking = game.Run("wait 4", "screen");
                 Assert.DoesNotContain("sound Tick", ticking);

@@ -79,11 +79,12 @@ namespace Tests
             game.ToMainMenu();
 
             Assert.Equal("== MainMenu ==", State(game.Run("tap ButtonPlay", "wait 1", "tap ButtonGameTypeBack", "wait 1", "screen")));
-            foreach (var (button, mode) in new[] { ("ButtonClassic", "CLASSIC"), ("ButtonBlitz", "BLITZ"), ("ButtonTimed", "TIMED"), ("ButtonRelax", "RELAXING") })
+            foreach (var (button, mode) in new[] { ("ButtonRelax", "RELAXING"), ("ButtonClassic", "CLASSIC"), ("ButtonBlitz", "BLITZ"), ("ButtonTimed", "TIMED") })
             {
                 var screen = game.NewGame(button);
                 Assert.Equal("== Playing ==", State(screen));
                 Assert.Contains("SCORE: 0 | MODE: " + mode, screen);
+                Assert.Equal(mode == "BLITZ" || mode == "TIMED", Clock(screen) != "");
                 Assert.Contains("board:", screen);
                 Assert.Equal("== MainMenu ==", State(game.Run("tap ButtonPause", "tap ButtonPauseQuit", "tap ButtonPauseQuitYes", "wait 1", "screen")));
             }

@@ -86,8 +86,7 @@ namespace UnityPlayer
                     this.Frames(1);
                     break;
                 case "skillz":
-                    this.Main.OnSkillzTournament((GameType)Enum.Parse(typeof(GameType), words[1], true));
-                    this.Frames(1);
+                    this.Skillz(words[1]);
                     break;
                 case "screen":
                     this.output(this.Screen());
@@ -196,6 +195,22 @@ namespace UnityPlayer
             this.Frames(1);
         }
 
+        /// <summary>
+        /// A Skillz tournament game, handed to the main model as the SDK's message (an exception is logged).
+        /// </summary>
+        private void Skillz(string mode)
+        {
+            var main = this.Main;
+            if (main == null || !Enum.TryParse(mode, true, out GameType type))
+            {
+                this.output(main == null ? "no main menu for a Skillz game" : "no game mode named " + mode);
+                return;
+            }
+
+            main.gameObject.SendMessage("OnSkillzTournament", type);
+            this.Frames(1);
+        }
+
         private GemController GemAt(int x, int y)
         {
             return Host.Objects.Select(o => o.GetComponent<GemController>())
@@ -273,11 +288,20 @@ namespace UnityPlayer
                     text.AppendLine();
                 }
 
+                var times = visible.Select(o => o.GetComponent<UILabel>())
+                    .Where(l => l != null && !string.IsNullOrEmpty(l.text) && l.color.a > 0.01f && IsUnder<TimeLabelPool>(l.gameObject));
+                text.AppendLine("bonus times: " + string.Join(", ", times.Select(l => l.text + " at " + CellOf(l.transform.localPosition))));
                 var hints = visible.Select(o => o.GetComponent<GemController>()).Where(g => g != null && g.Hint.isPlaying);
                 text.AppendLine("hint: " + string.Join(", ", hints.Select(g => g.X + " " + g.Y)));
             }
 
             return text.ToString().TrimEnd();
+        }
+
+        private static string CellOf(Vector3 position)
+        {
+            var cell = GridModel.GetInversePosition(position);
+            return Mathf.RoundToInt(cell.x) + " " + Mathf.RoundToInt(cell.y);
         }
 
         private static string Cell(SerializedCell cell, bool selected)

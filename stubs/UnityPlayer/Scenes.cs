@@ -154,6 +154,7 @@ namespace UnityPlayer
             scoreController.LabelMode = Label("LabelMode", hud, "");
             scoreController.LabelLevel = Label("LabelLevel", hud, "");
             scoreController.ProgressBarRoot = Node("ProgressBar", hud);
+            Sprite("ProgressFrame", scoreController.ProgressBarRoot);
             scoreController.TimeLabel = Label("TimeLabel", scoreController.ProgressBarRoot, "");
             scoreController.TimeMiddleLabel = Label("TimeMiddleLabel", scoreController.ProgressBarRoot, "/");
             scoreController.TimeToLoseLabel = Label("TimeToLoseLabel", scoreController.ProgressBarRoot, "");
