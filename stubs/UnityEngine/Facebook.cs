@@ -47,14 +47,11 @@ namespace Facebook
 
         public static bool IsLoggedIn => userName != null;
 
-        internal static long? PostedScore { get; private set; }   // the last score posted to /me/scores
-
-        /// <summary>Not part of the SDK: logs out and forgets Init and the posted score (a new process; tests).</summary>
+        /// <summary>Not part of the SDK: logs out and forgets Init (a new process; tests).</summary>
         public static void Reset()
         {
             initialized = false;
             userName = null;
-            PostedScore = null;
         }
 
         public static void Init(InitDelegate onInitComplete)
@@ -129,7 +126,6 @@ namespace Facebook
                     Answer(callback, () => new FBResult(null, "(#100) score is required"));
                     return;
                 }
-                PostedScore = score;
                 Host.Report(Prefix + "score posted " + score.ToString(CultureInfo.InvariantCulture));
                 Answer(callback, () => new FBResult("{\"success\":true}"));
             }
@@ -170,8 +166,8 @@ namespace Facebook.MiniJSON
 {
     public static class Json
     {
-        /// <summary>Objects as Dictionary&lt;string, object&gt;, arrays as List&lt;object&gt;, numbers as long (integers)
-        /// or double, strings, bools and null; null for null or malformed text (as MiniJSON).</summary>
+        /// <summary>Objects as Dictionary&lt;string, object&gt; and strings (the game reads one object of strings);
+        /// null for any other value, and for null or malformed text (as MiniJSON).</summary>
         public static object Deserialize(string json)
         {
             if (json == null) return null;
@@ -199,21 +195,8 @@ namespace Facebook.MiniJSON
                         dictionary[property.Name] = Convert(property.Value);
                     }
                     return dictionary;
-                case JsonValueKind.Array:
-                    var list = new List<object>();
-                    foreach (JsonElement item in element.EnumerateArray())
-                    {
-                        list.Add(Convert(item));
-                    }
-                    return list;
                 case JsonValueKind.String:
                     return element.GetString();
-                case JsonValueKind.Number:
-                    return element.TryGetInt64(out long integer) ? integer : (object)element.GetDouble();
-                case JsonValueKind.True:
-                    return true;
-                case JsonValueKind.False:
-                    return false;
                 default:
                     return null;
             }

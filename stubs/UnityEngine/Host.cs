@@ -369,85 +369,47 @@ namespace UnityEngine
                 return false;
             }
 
-            if (coroutine.waitFor != null)
-            {
-                return coroutine.waitFor.done;
-            }
-
             return Time.frameCount >= coroutine.resumeFrame && Time.scaledTime >= coroutine.resumeTime - 1e-6;
         }
 
-        /// <summary>Runs the coroutine up to its next yield that waits (nested routines run within it).</summary>
+        /// <summary>Runs the coroutine up to its next yield.</summary>
         private static void Step(Coroutine coroutine)
         {
-            while (!coroutine.done)
+            bool more;
+            try
             {
-                var routine = coroutine.stack.Peek();
-                bool more;
-                try
-                {
-                    more = routine.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                    Finish(coroutine);
-                    return;
-                }
+                more = coroutine.routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                Finish(coroutine);
+                return;
+            }
 
-                if (coroutine.done)
-                {
-                    return;
-                }
+            if (coroutine.done)
+            {
+                return;
+            }
 
-                if (!more)
-                {
-                    coroutine.stack.Pop();
-                    if (coroutine.stack.Count == 0)
-                    {
-                        Finish(coroutine);
-                        foreach (var waiting in coroutines.ToArray())
-                        {
-                            if (!waiting.done && waiting.waitFor == coroutine)
-                            {
-                                Step(waiting);
-                            }
-                        }
+            if (!more)
+            {
+                Finish(coroutine);
+                return;
+            }
 
-                        return;
-                    }
-
-                    continue;
-                }
-
-                var yielded = routine.Current;
-                coroutine.resumeFrame = Time.frameCount + 1;
-                coroutine.resumeTime = 0;
-                coroutine.endOfFrame = false;
-                coroutine.waitFor = null;
-                switch (yielded)
-                {
-                    case IEnumerator nested:
-                        coroutine.stack.Push(nested);
-                        continue;
-                    case Coroutine other:
-                        if (other.done)
-                        {
-                            continue;
-                        }
-
-                        coroutine.waitFor = other;
-                        return;
-                    case WaitForSeconds wait:
-                        coroutine.resumeTime = Time.scaledTime + wait.seconds;
-                        return;
-                    case WaitForEndOfFrame _:
-                        coroutine.endOfFrame = true;
-                        coroutine.resumeFrame = inEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
-                        return;
-                    default:
-                        return;
-                }
+            coroutine.resumeFrame = Time.frameCount + 1;
+            coroutine.resumeTime = 0;
+            coroutine.endOfFrame = false;
+            switch (coroutine.routine.Current)
+            {
+                case WaitForSeconds wait:
+                    coroutine.resumeTime = Time.scaledTime + wait.seconds;
+                    break;
+                case WaitForEndOfFrame _:
+                    coroutine.endOfFrame = true;
+                    coroutine.resumeFrame = inEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
+                    break;
             }
         }
     }

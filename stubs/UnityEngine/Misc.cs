@@ -51,20 +51,16 @@ namespace UnityEngine
 
     public static class Application
     {
-        private static string dataPath;
-
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>JEWELIFE_DATA when set, else "save" under the current directory; tests may set it.</summary>
+        /// <summary>JEWELIFE_DATA when set, else "save" under the current directory; made when missing, as Unity's always exists.</summary>
         public static string persistentDataPath
         {
             get
             {
-                var path = dataPath ?? Environment.GetEnvironmentVariable("JEWELIFE_DATA");
-                return string.IsNullOrEmpty(path) ? Path.Combine(Directory.GetCurrentDirectory(), "save") : path;
+                var path = Environment.GetEnvironmentVariable("JEWELIFE_DATA");
+                return Directory.CreateDirectory(string.IsNullOrEmpty(path) ? Path.Combine(Directory.GetCurrentDirectory(), "save") : path).FullName;
             }
-
-            set => dataPath = value;
         }
 
         public static void OpenURL(string url) => Host.Report("url " + url);

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.MonoBehaviour and coroutines (Unity engine): scripts get Awake, Start (or an IEnumerator
 // Start), Update and FixedUpdate as messages to methods of any access (see Host.Frame); coroutines
-// yield null, WaitForSeconds (scaled time), WaitForEndOfFrame, a nested IEnumerator or a Coroutine (see Host.Frame).
+// yield null, WaitForSeconds (scaled time) or WaitForEndOfFrame (see Host.Frame).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -28,20 +28,17 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
 
-        // what it waits for: a frame (null and WaitForSeconds), a time (WaitForSeconds), the end of a frame, a coroutine
+        // what it waits for: a frame (null and WaitForSeconds), a time (WaitForSeconds), the end of a frame
         internal int resumeFrame;
         internal double resumeTime;
         internal bool endOfFrame;
-        internal Coroutine waitFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
             this.routine = routine;
-            this.stack.Push(routine);
         }
     }
 
@@ -72,25 +69,6 @@ namespace UnityEngine
             this.running.Add(coroutine);
             Host.StartCoroutine(coroutine);
             return coroutine;
-        }
-
-        public void StopCoroutine(Coroutine coroutine)
-        {
-            if (coroutine != null && coroutine.owner == this)
-            {
-                Host.Finish(coroutine);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var coroutine in this.running.ToArray())
-            {
-                if (coroutine.routine == routine)
-                {
-                    Host.Finish(coroutine);
-                }
-            }
         }
 
         public void StopAllCoroutines()

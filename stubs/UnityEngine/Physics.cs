@@ -1,6 +1,6 @@
 // Stand-in for Unity's 2D physics and particles (Unity engine): Collider2D is an enabled flag; Rigidbody2D falls
 // under Physics2D.gravity, moving transform.localPosition, in fixed steps; ParticleSystem is data (playing state,
-// time, emitted count) advanced by the frames. No collisions, nothing drawn.
+// time) advanced by the frames. No collisions, nothing drawn.
 namespace UnityEngine
 {
     public static class Physics2D
@@ -59,9 +59,6 @@ namespace UnityEngine
 
         public bool isPlaying { get; private set; }
 
-        /// <summary>Particles emitted (Emit) since the last Clear.</summary>
-        public int particleCount { get; private set; }
-
         public void Play(bool withChildren = true)
         {
             foreach (var system in this.Systems(withChildren))
@@ -84,13 +81,11 @@ namespace UnityEngine
 
         public void Clear(bool withChildren = true)
         {
-            foreach (var system in this.Systems(withChildren))
-            {
-                system.particleCount = 0;
-            }
         }
 
-        public void Emit(int count) => this.particleCount += count;
+        public void Emit(int count)
+        {
+        }
 
         private ParticleSystem[] Systems(bool withChildren) =>
             withChildren ? this.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

@@ -8,7 +8,6 @@ public abstract class UITweener : MonoBehaviour
     public enum Style
     {
         Once,
-        Loop,
         PingPong
     }
 
@@ -38,14 +37,7 @@ public abstract class UITweener : MonoBehaviour
     private void Update()
     {
         this.mFactor += this.amountPerDelta * Time.unscaledDelta;
-        if (this.style == Style.Loop)
-        {
-            if (this.mFactor > 1f)
-            {
-                this.mFactor -= Mathf.Floor(this.mFactor);
-            }
-        }
-        else if (this.style == Style.PingPong)
+        if (this.style == Style.PingPong)
         {
             if (this.mFactor > 1f)
             {

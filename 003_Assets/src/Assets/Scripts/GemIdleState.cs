@@ -53,8 +53,6 @@ namespace Assets.Scripts
             gem.SetState(new GemPressedState(gem, dx == 0 && dy == 0));
         }
 
-        public void OnDrag(GemController gem)
-        {
-        }
+        public void OnDrag(GemController gem) { }
     }
 }

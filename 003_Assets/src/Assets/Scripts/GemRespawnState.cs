@@ -53,12 +53,8 @@ namespace Assets.Scripts
             gem.SetState(new GemIdleState(gem));
         }
 
-        public void OnPressed(bool pressed, GemController gem)
-        {
-        }
+        public void OnPressed(bool pressed, GemController gem) { }
 
-        public void OnDrag(GemController gem)
-        {
-        }
+        public void OnDrag(GemController gem) { }
     }
 }

@@ -291,10 +291,6 @@ namespace Assets.Scripts
                 for (var i = 0; i < effect.Value; i++)
                 {
                     var index = RandomCell(cell => IsPlain(cell) && (color == CellType.None || cell.CellType == color));
-                    if (index < 0)
-                    {
-                        index = RandomCell(IsPlain);
-                    }
                     if (index >= 0)
                     {
                         SetEffect(index % FieldSize, index / FieldSize, effect.Key);

@@ -58,7 +58,6 @@ namespace Assets.Scripts
         public static void SaveGame()
         {
             var model = PlayerModel;
-            Directory.CreateDirectory(Application.persistentDataPath);
             using (var stream = File.Create(SavePath))
             {
                 serializer.Serialize(stream, model);

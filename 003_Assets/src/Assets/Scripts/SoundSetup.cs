@@ -52,20 +52,11 @@ namespace Assets.Scripts
         private void Awake()
         {
             this.music = this.GetComponent<AudioSource>();
-            if (this.music != null)
-            {
-                // the music starts here, and only when it is on
-                this.music.playOnAwake = false;
-                this.music.loop = true;
-            }
 
-            this.ApplyOptions();
-        }
+            // the music starts here, and only when it is on
+            this.music.playOnAwake = false;
+            this.music.loop = true;
 
-        private void Start()
-        {
-            // once more after every Awake: an AudioSource set to play on awake may have started the music
-            this.applied = false;
             this.ApplyOptions();
         }
 
@@ -90,11 +81,6 @@ namespace Assets.Scripts
             this.musicOn = playerModel.MusicOn;
 
             NGUITools.soundVolume = this.soundOn ? 1f : 0f;
-
-            if (this.music == null)
-            {
-                return;
-            }
 
             if (this.musicOn)
             {

@@ -52,15 +52,10 @@ namespace Assets.Scripts
         /// <summary>
         /// A time as minutes and seconds ("m:ss").
         /// </summary>
-        /// <param name="seconds">The time in seconds; negative counts as zero.</param>
+        /// <param name="seconds">The time in seconds.</param>
         /// <returns>The text, e.g. "1:05".</returns>
         public static string GetTimeNumber(int seconds)
         {
-            if (seconds < 0)
-            {
-                seconds = 0;
-            }
-
             if (seconds >= TimeCacheSize)
             {
                 return FormatTime(seconds);

@@ -26,7 +26,7 @@ namespace Assets.Scripts
         public GameObject Anchor;
 
         /// <summary>
-        /// Label prefab (a UILabel, optionally with a TweenColor).
+        /// Label prefab (a UILabel with a TweenColor).
         /// </summary>
         public GameObject Label;
 
@@ -156,11 +156,7 @@ namespace Assets.Scripts
                 tweenScale.enabled = false;
             }
 
-            var tweenColor = descriptor.Main.GetComponent<TweenColor>();
-            if (tweenColor != null)
-            {
-                tweenColor.enabled = false;
-            }
+            descriptor.TweenColor.enabled = false;
         }
 
         #endregion
