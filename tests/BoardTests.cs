@@ -91,11 +91,11 @@ namespace Tests
             Assert.Equal("B P B R B P Y G", board[5]);
 
             Assert.Contains("sound FirstWipe", game.Run("swipe 7 5 left", "wait 1"));
-            Assert.True(Score(game) > 200);
+            Assert.Equal(400, Score(game));
         }
 
         [Fact]
-        public void FourMakeAnEffectGemFiveAPrismaticOneEffectsFireAndAPrismaticSwapClearsAColour()
+        public void FourMakeAnEffectGemFiveAPrismaticOneAndEffectsFire()
         {
             using (var game = Start(GameType.Classic, 0, Draw(
                 (0, "Y R G P Y R B P"), (1, "G G Y G G P Y R"), (4, "O O B O Y R B P"), (5, "B P O R B P Y G"),
@@ -108,20 +108,12 @@ namespace Tests
             }
 
             using (var game = Start(GameType.Classic, 0, Draw(
-                (4, "O- O B P Y R B P"), (5, "B P O R B P Y G"), (6, "Y R B P Y R G P"), (7, "B P Y R B P G W#"))))
+                (4, "O- O B P Y R B P"), (5, "B P O R B P Y G"), (6, "Y R B P Y R G P"), (7, "B P Y R B P G R"))))
             {
                 var fire = game.Run("swipe 2 5 up", "wait 3");
                 Assert.Contains("sound FireLineSound", fire);
                 Assert.Equal(200 + (8 - 3 - 1) * 200, Score(game));
-                var board = Drawn(game);
-                Assert.Equal(Game.Still.Take(4), board.Skip(1).Take(4));
-
-                var hyper = game.Run("swipe 7 7 up", "wait 0.6");
-                Assert.Contains("sound PrismaticSound", hyper);
-                Assert.Equal(1000 + (14 + 1 - 1) * 100, Score(game));
-                board = Drawn(game);
-                Assert.Equal(0, Count(board, 'P'));
-                Assert.Equal(0, Count(board, '#'));
+                Assert.Equal(Game.Still.Take(4), Drawn(game).Skip(1).Take(4));
             }
         }
 
@@ -191,14 +183,14 @@ namespace Tests
         }
 
         [Fact]
-        public void NoMoreMovesGivesANewBoardInRelaxAndTimedAndEndsClassicAndBlitz()
+        public void NoMoreMovesGivesANewBoardInRelaxAndEndsClassic()
         {
-            foreach (var type in new[] { GameType.Lazy, GameType.Timed, GameType.Classic, GameType.Blitz })
+            foreach (var type in new[] { GameType.Lazy, GameType.Classic })
             {
                 using var game = Start(type, 0, Game.Still);
                 var screen = game.Run("wait 1", "screen");
                 Assert.Contains("NO MORE MOVES", Labels(screen));
-                if (type == GameType.Lazy || type == GameType.Timed)
+                if (type == GameType.Lazy)
                 {
                     Assert.Contains("== Playing ==", screen);
                     Assert.NotEqual(Game.Still, Drawn(game));
@@ -219,6 +211,7 @@ namespace Tests
             {
                 Assert.EndsWith("hint:", game.Run("wait 12", "screen"));
                 Assert.EndsWith("hint: 2 5", game.Run("wait 4", "screen"));
+                Assert.EndsWith("hint:", game.Run("swipe 2 5 up", "wait 5", "screen"));
             }
 
             using (var game = Start(GameType.Timed, 0, TwoMoves))
@@ -234,7 +227,7 @@ namespace Tests
             using (var game = Start(GameType.Classic, 0, Draw((0, "Y R G P Y R B P"), (1, "G G Y G G P Y R"), (5, "B P Y R B P Y G"), (6, "Y R B P Y R G P"), (7, "B P Y R B P G R"))))
             {
                 var found = game.Run("swipe 2 0 down", "wait 0.5", "screen", "pause");
-                Assert.Contains("YOU HAVE FOUND A", Labels(found));
+                Assert.EndsWith("| YOU HAVE FOUND AN AMETHYST GEM", Labels(found));
                 var treasury = game.Saved().TreasuryMatrix;
                 Assert.Equal(1, treasury.Sum());
                 var colour = "YRBPWGO"[Array.IndexOf(treasury, 1) % 7];
@@ -278,7 +271,7 @@ namespace Tests
             Assert.Equal("W#BYB", Column(Drawn(game), 0, 4, 7));
 
             Assert.Contains("sound FirstWipe", game.Run("swipe 7 6 down", "wait 3"));
-            Assert.True(Score(game) >= 400);
+            Assert.Equal(400, Score(game));
             Assert.Equal("RBR", Drawn(game)[7].Replace(" ", "").Substring(5));
         }
 

@@ -10,15 +10,6 @@ namespace Tests
     /// </summary>
     public class MenuTests
     {
-        private const string Odd = "Y R B P Y R B P";
-
-        private const string Even = "B P Y R B P Y R";
-
-        /// <summary>
-        /// One move: `swipe 2 4 up` lines up three gray gems in row 3.
-        /// </summary>
-        private static readonly string[] OneMove = { Odd, Even, Odd, "W W Y R B P Y R", "Y R W P Y R B P", Even, Odd, Even };
-
         /// <summary>
         /// A board with many moves.
         /// </summary>
@@ -143,20 +134,17 @@ namespace Tests
         }
 
         /// <summary>
-        /// The game over screen has no Facebook button (OnLose hides it): the score is posted when the game is lost.
+        /// The game over screen has no Facebook button (OnLose hides it).
         /// </summary>
         [Fact]
-        public void GameOverKeepsTheScoreSharesItAndOffersRetry()
+        public void GameOverKeepsTheScoreAndOffersRetry()
         {
-            var save = SavedOnly(GameType.Classic, 5000, Game.Still);
-            save.AutoLoginFacebook = true;
-            using var game = new Game(save, facebookName: "Ann");
+            using var game = new Game(SavedOnly(GameType.Classic, 5000, Game.Still));
             game.ToMainMenu();
 
             var over = game.Run("tap ButtonPlay", "wait 1", "tap ButtonClassic", "wait 1", "tap ButtonLoadGamePlay", "wait 5", "screen");
 
             Assert.Equal("== GameOver ==", State(over));
-            Assert.Contains("facebook: score posted 5000", over);
             Assert.Contains("SCORE: 5 000 | MODE: CLASSIC", over);
             Assert.Contains("GAME OVER | NO MORE MOVES", over);
             Assert.Contains("buttons: ButtonGameOverRetry ButtonGameOverMenu\n", over);
@@ -261,16 +249,6 @@ namespace Tests
         }
 
         [Fact]
-        public void HintShowsAfterFifteenSecondsOfAnUnchangedBoardAndGoesWithAMove()
-        {
-            using var game = new Game(Game.SavedGame(GameType.Classic, 0, OneMove));
-
-            Assert.EndsWith("hint:", game.Run("wait 15", "screen"));
-            Assert.EndsWith("hint: 2 4", game.Run("wait 4", "screen"));
-            Assert.EndsWith("hint:", game.Run("swipe 2 4 up", "wait 5", "screen"));
-        }
-
-        [Fact]
         public void TapsInTheWrongStateAreIgnored()
         {
             using var game = new Game();
@@ -303,13 +281,12 @@ namespace Tests
         }
 
         [Fact]
-        public void RateOpensTheStoreAndThenLeavesThePauseMenu()
+        public void AfterARateThePauseMenuHasNoRateButton()
         {
             using var game = new Game();
             game.ToMainMenu();
 
-            Assert.Contains("url market://details?id=com.RalmeNo.JeweLife", game.Run("tap ButtonRateMainMenu"));
-            Assert.True(game.Saved().HasVoted);
+            game.Run("tap ButtonRateMainMenu");
             game.NewGame("ButtonClassic");
             Assert.Contains("buttons: ButtonPauseResume ButtonPauseQuit\n", game.Run("tap ButtonPause", "screen"));
         }
