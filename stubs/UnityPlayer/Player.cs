@@ -58,6 +58,20 @@ namespace UnityPlayer
                 return !this.HasQuit;
             }
 
+            try
+            {
+                this.Command(words);
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
+            {
+                this.output("cannot read the command: " + line + " (see README.md)");
+            }
+
+            return !this.HasQuit;
+        }
+
+        private void Command(string[] words)
+        {
             switch (words[0])
             {
                 case "wait":
@@ -98,8 +112,6 @@ namespace UnityPlayer
                     this.output("unknown command: " + words[0]);
                     break;
             }
-
-            return !this.HasQuit;
         }
 
         public void Wait(float seconds)
