@@ -92,6 +92,11 @@ namespace Tests
 
             Assert.Contains("sound FirstWipe", game.Run("swipe 7 5 left", "wait 1"));
             Assert.Equal(400, Score(game));
+
+            // one swap, two lines: each scores as one
+            using var two = Start(GameType.Classic, 0, Draw((6, "P B B P Y R B P"), (7, "P B Y R B P Y R")));
+            two.Run("swipe 0 5 right", "wait 0.5");
+            Assert.Equal(400, Score(two));
         }
 
         [Fact]
@@ -285,13 +290,22 @@ namespace Tests
                 Assert.Equal(200, Score(game));
             }
 
-            // the fire line on top fires, the next orange gem makes the combo
+            // the fire line on top fires, the next orange gem makes the combo, paid as a four
             using (var game = Start(GameType.Classic, 0, Draw((3, "O- P Y R B P Y R"), (4, "O R B P Y R B P"), (5, "B O Y R B P Y R"), (6, "O R B P Y R B P"))))
             {
                 Assert.Contains("sound FireLineSound", game.Run("swipe 1 5 left", "wait 3"));
                 var board = Drawn(game);
                 Assert.Equal(1, board.Sum(r => r.Split(' ').Count(c => c == "O-")));
                 Assert.Equal("O-", board[6].Split(' ')[0]);
+                Assert.Equal(1800, Score(game));
+            }
+
+            // the four's other gems all hold effects: the plain gem takes the effect, unpaid, the three others score as a line
+            using (var game = Start(GameType.Classic, 0, Draw((4, "B B- Y B- R R B P"), (5, "Y P B- R B P Y R"))))
+            {
+                game.Run("swipe 2 5 up", "wait 0.1");
+                Assert.Equal("B|", Drawn(game)[4].Split(' ')[0]);
+                Assert.Equal(200, Score(game));
             }
         }
 

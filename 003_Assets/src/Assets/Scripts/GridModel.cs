@@ -512,8 +512,7 @@ namespace Assets.Scripts
                 {
                     if (IsMergeable(isHorizontal ? i : x, isHorizontal ? y : i, type))
                     {
-                        CheckComboCreation(isHorizontal ? i : x, isHorizontal ? y : i);
-                        break;
+                        return CheckComboCreation(isHorizontal ? i : x, isHorizontal ? y : i);
                     }
                 }
                 return new ComboDescriptor();

@@ -325,7 +325,6 @@ namespace Assets.Scripts
         {
             effectSoundTime = 0f;
             triggeredEffect = false;
-            int totalDeleted = 0;
             for (int i = 0; i < GridModel.FieldSize; i++)
             {
                 var row = cells[i];
@@ -340,14 +339,16 @@ namespace Assets.Scripts
                     var comboDesc = gridModel.CheckComboCreation(j, i);
                     var sumPositions = comboDesc.Position;
                     var count = 0;
+                    int totalDeleted = 0;
                     if ((row[j].Flags & CellFlags.Destroy) == CellFlags.Destroy)
                     {
+                        sumPositions = Vector3.zero;
                         DestroyGems(row[j].CellType, j, i, ref sumPositions, ref count);
-                        totalDeleted += count;
+                        totalDeleted += count + comboDesc.ComboLevel;
                     }
                     else totalDeleted += comboDesc.ComboLevel;
 
-                    var score = (totalDeleted - 1) * 100 * (continuosMatches + 1);
+                    var score = Mathf.Max(0, totalDeleted - 1) * 100 * (continuosMatches + 1);
                     gameData.Score += score;
                     levelModel.ScoreLabelPool.ShowScore(sumPositions / (count == 0 ? 1 : count), score);
                 }
