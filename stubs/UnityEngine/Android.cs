@@ -10,9 +10,14 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         internal AndroidJavaObject()
+        {
+        }
+
+        // The stand-in's Java objects live as long as the process: there is no reference to release.
+        public void Dispose()
         {
         }
 

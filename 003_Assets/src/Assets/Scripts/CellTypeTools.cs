@@ -28,7 +28,7 @@ namespace Assets.Scripts
             switch (cellType)
             {
                 case CellType.Orange:
-                    return new Color32(255, 255, 59, 255);
+                    return new Color32(253, 164, 66, 255);
                 case CellType.Red:
                     return new Color32(255, 131, 131, 255);
                 case CellType.Blue:
@@ -40,7 +40,7 @@ namespace Assets.Scripts
                 case CellType.Green:
                     return new Color32(44, 255, 114, 255);
                 case CellType.Yellow:
-                    return new Color32(253, 164, 66, 255);
+                    return new Color32(255, 255, 59, 255);
 
                 default:
                     return Color.white;

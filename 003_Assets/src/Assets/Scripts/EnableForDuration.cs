@@ -36,7 +36,12 @@ namespace Assets.Scripts
         /// <param name="duration">Duration.</param>
         public static void Begin(GameObject gameObject, float duration)
         {
-            var enableForDuration = gameObject.GetComponent<EnableForDuration>() ?? gameObject.AddComponent<EnableForDuration>();
+            var enableForDuration = gameObject.GetComponent<EnableForDuration>();
+            if (!enableForDuration)
+            {
+                enableForDuration = gameObject.AddComponent<EnableForDuration>();
+            }
+
             enableForDuration.target = gameObject;
             enableForDuration.time = duration;
             enableForDuration.enabled = true;

@@ -74,6 +74,7 @@ namespace Assets.Scripts
             if (isConnected)
             {
                 isConnected = false;
+                UserName = null;
                 FB.Logout();
 
                 LabelLogin.text = "Login with Facebook";

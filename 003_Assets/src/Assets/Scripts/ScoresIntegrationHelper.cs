@@ -25,13 +25,14 @@ namespace Assets.Scripts
                 return;
             }
 
-            var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-            var controller = activity.Get<AndroidJavaObject>("gameServicesController");
-
-            if (controller.Call<bool>("isSignedIn"))
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+            using (var controller = activity.Get<AndroidJavaObject>("gameServicesController"))
             {
-                controller.Call("saveScore", leaderboardId, score);
+                if (controller.Call<bool>("isSignedIn"))
+                {
+                    controller.Call("saveScore", leaderboardId, score);
+                }
             }
         }
 
