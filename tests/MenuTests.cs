@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The menus (issue 8): start, options, new games, pause, saved games, game over, scores, the back key, Skillz games.
+    /// The menus: start, options, new games, pause, saved games, game over, scores, the back key, Skillz games.
     /// </summary>
     public class MenuTests
     {
