@@ -11,10 +11,10 @@ namespace Assets.Scripts
 
         public GemFallState(GemController gem)
         {
-            this.fallDelay = 0.4f;
-            this.postFallDelay = 0.05f;
+            this.fallDelay = GemController.FallPauseDuration;
+            this.postFallDelay = GemController.PostFallPauseDuration;
             gem.GridModel.SwapGem(gem, gem.X, gem.Y + 1);
-            this.moveToLocation = (Vector2) GridModel.GetPosition(gem.X, gem.Y);
+            this.moveToLocation = GridModel.GetPosition(gem.X, gem.Y);
             this.moveToDirection = (this.moveToLocation - (Vector2) gem.transform.localPosition).normalized;
             ++gem.GridModel.WorldVersion;
             gem.GridModel.OnGemBusy();
@@ -29,21 +29,21 @@ namespace Assets.Scripts
 
         public void Update(float time, GemController gem)
         {
-            if (this.fallDelay > 0.0)
+            if (this.fallDelay > 0f)
             {
                 this.fallDelay -= time;
             }
             else
             {
-                if (!gem.MovementUpdate(time, this.moveToLocation, this.moveToDirection, 1200f))
+                if (!gem.MovementUpdate(time, this.moveToLocation, this.moveToDirection, GemController.FallVelocity))
                     return;
                 if (gem.GridModel.CanFallDown(gem.X, gem.Y))
                 {
                     gem.GridModel.SwapGem(gem, gem.X, gem.Y + 1);
-                    this.moveToLocation = (Vector2) GridModel.GetPosition(gem.X, gem.Y);
+                    this.moveToLocation = GridModel.GetPosition(gem.X, gem.Y);
                     this.moveToDirection = (this.moveToLocation - (Vector2) gem.transform.localPosition).normalized;
                 }
-                else if (this.postFallDelay > 0.0)
+                else if (this.postFallDelay > 0f)
                 {
                     this.postFallDelay -= time;
                 }

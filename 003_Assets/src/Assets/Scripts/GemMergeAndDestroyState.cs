@@ -36,8 +36,8 @@ namespace Assets.Scripts
             }
             else
             {
-                float num = Vector2.Distance((Vector2) this.cachedTransform.localPosition, this.moveToLocation);
-                gem.Sprite.color = Color.Lerp(Color.white, new Color(1f, 1f, 1f, 0.0f), 1f - num / Vector2.Distance(this.moveFromPosition, this.moveToLocation));
+                float distance = Vector2.Distance(this.cachedTransform.localPosition, this.moveToLocation);
+                gem.Sprite.color = Color.Lerp(Color.white, new Color(1f, 1f, 1f, 0.0f), 1f - distance / Vector2.Distance(this.moveFromPosition, this.moveToLocation));
             }
         }
 

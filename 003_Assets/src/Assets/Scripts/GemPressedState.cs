@@ -16,7 +16,7 @@ namespace Assets.Scripts
             this.cachedTransform = gem.transform;
             this.pressedGlobalPosition = this.cachedTransform.position;
             this.moveFromPosition = this.cachedTransform.localPosition;
-            this.savedWorldPosition = (Vector2) UICamera.currentCamera.ScreenToWorldPoint((Vector3) UICamera.currentTouch.pos);
+            this.savedWorldPosition = UICamera.currentCamera.ScreenToWorldPoint(UICamera.currentTouch.pos);
             gem.GridModel.Select(gem.X, gem.Y);
         }
 
@@ -38,7 +38,7 @@ namespace Assets.Scripts
             {
                 if (this.wasSelected && gridModel.SelectedX == gem.X && gridModel.SelectedY == gem.Y)
                     gridModel.Unselect();
-                this.cachedTransform.localPosition = (Vector3) this.moveFromPosition;
+                this.cachedTransform.localPosition = this.moveFromPosition;
                 gem.SetState(new GemIdleState(gem));
             }
             else
@@ -59,15 +59,15 @@ namespace Assets.Scripts
 
         public void OnDrag(GemController gem)
         {
-            Vector2 vector2 = (Vector2) UICamera.currentCamera.ScreenToWorldPoint((Vector3) UICamera.currentTouch.pos) - this.savedWorldPosition;
-            if (Mathf.Abs(vector2.x) > Mathf.Abs(vector2.y))
-                vector2.y = 0.0f;
+            Vector2 drag = (Vector2) UICamera.currentCamera.ScreenToWorldPoint(UICamera.currentTouch.pos) - this.savedWorldPosition;
+            if (Mathf.Abs(drag.x) > Mathf.Abs(drag.y))
+                drag.y = 0.0f;
             else
-                vector2.x = 0.0f;
-            this.cachedTransform.position = (Vector3) (this.pressedGlobalPosition + vector2);
+                drag.x = 0.0f;
+            this.cachedTransform.position = this.pressedGlobalPosition + drag;
             Vector3 localPosition = this.cachedTransform.localPosition;
-            localPosition.x = Mathf.Clamp(localPosition.x, Mathf.Max(this.moveFromPosition.x - 80f, -280f), Mathf.Min(this.moveFromPosition.x + 80f, 280f));
-            localPosition.y = Mathf.Clamp(localPosition.y, Mathf.Max(this.moveFromPosition.y - 80f, -280f), Mathf.Min(this.moveFromPosition.y + 80f, 280f));
+            localPosition.x = Mathf.Clamp(localPosition.x, Mathf.Max(this.moveFromPosition.x - GridModel.CellSize, -GridModel.HalfBoard), Mathf.Min(this.moveFromPosition.x + GridModel.CellSize, GridModel.HalfBoard));
+            localPosition.y = Mathf.Clamp(localPosition.y, Mathf.Max(this.moveFromPosition.y - GridModel.CellSize, -GridModel.HalfBoard), Mathf.Min(this.moveFromPosition.y + GridModel.CellSize, GridModel.HalfBoard));
             this.cachedTransform.localPosition = localPosition;
         }
     }

@@ -22,7 +22,7 @@ namespace Assets.Scripts
         {
             var cachedTransform = gem.transform;
             cachedTransform.localPosition = GridModel.GetPosition(gem.X, -1);
-            moveToLocation = (Vector2) GridModel.GetPosition(gem.X, gem.Y);
+            moveToLocation = GridModel.GetPosition(gem.X, gem.Y);
             moveToDirection = (moveToLocation - (Vector2) cachedTransform.localPosition).normalized;
             delay = gem.RespawnGlobalDelay + (fullRespawn
                 ? (GridModel.FieldSize - 1 - gem.Y) * GemController.FirstRespawnDuration

@@ -20,12 +20,12 @@ namespace Assets.Scripts
             this.initialRadius = this.radius;
             this.angleRadians = Vector2.Angle(Vector2.right, this.moveFromPosition.normalized) * Mathf.Deg2Rad;
             Vector2 to = Vector2.zero - this.moveFromPosition;
-            if ((double) Vector3.Cross((Vector3) Vector2.right, (Vector3) to.normalized).z > 0.0)
+            if (Vector3.Cross(Vector2.right, to.normalized).z > 0f)
                 this.angleRadians = -this.angleRadians;
-            float f = Vector2.Distance(Vector2.zero, (Vector2) GridModel.GetPosition(0, 0));
-            float num = Mathf.Pow(Mathf.Max(this.radius, 200f) / f, 2f);
-            this.angularVelocity = angularVelocity * num;
-            this.radiusVelocity = radiusVelocity * num;
+            float cornerDistance = Vector2.Distance(Vector2.zero, GridModel.GetPosition(0, 0));
+            float velocityFactor = Mathf.Pow(Mathf.Max(this.radius, 200f) / cornerDistance, 2f);
+            this.angularVelocity = angularVelocity * velocityFactor;
+            this.radiusVelocity = radiusVelocity * velocityFactor;
             gem.collider2D.enabled = false;
             gem.GridModel.OnGemBusy();
             gem.Hint.Clear(true);
@@ -39,7 +39,7 @@ namespace Assets.Scripts
         public void Update(float time, GemController gem)
         {
             this.radius -= this.radiusVelocity * time;
-            if ((double) this.radius <= 10.0)
+            if (this.radius <= 10f)
             {
                 this.cachedTransform.localPosition = new Vector3(0.0f, 0.0f, this.cachedTransform.localPosition.z);
                 gem.GridModel.OnGemReady();
@@ -48,7 +48,7 @@ namespace Assets.Scripts
             else
             {
                 this.angleRadians += this.angularVelocity * time;
-                this.cachedTransform.localPosition = (Vector3) new Vector2(Mathf.Cos(this.angleRadians) * this.radius, Mathf.Sin(this.angleRadians) * this.radius);
+                this.cachedTransform.localPosition = new Vector2(Mathf.Cos(this.angleRadians) * this.radius, Mathf.Sin(this.angleRadians) * this.radius);
                 gem.Sprite.color = Color.Lerp(Color.white, new Color(1f, 1f, 1f, 0.0f), 1f - this.radius / this.initialRadius);
                 this.cachedTransform.localScale = Vector3.Lerp(GemController.DefaultScale, new Vector3(0.1f, 0.1f, 1f), 1f - this.radius / this.initialRadius);
             }

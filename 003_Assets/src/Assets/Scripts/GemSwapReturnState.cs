@@ -12,9 +12,9 @@ namespace Assets.Scripts
         public GemSwapReturnState(GemController original, bool playSound)
         {
             this.playSound = playSound;
-            this.moveToLocation = (Vector2) GridModel.GetPosition(original.X, original.Y);
+            this.moveToLocation = GridModel.GetPosition(original.X, original.Y);
             this.moveToDirection = (this.moveToLocation - (Vector2) original.transform.localPosition).normalized;
-            this.pauseTime = 0.2f;
+            this.pauseTime = GemController.SwapPauseDuration;
         }
 
         public bool IsRespawn { get { return false; } }
@@ -23,15 +23,15 @@ namespace Assets.Scripts
 
         public void Update(float time, GemController gem)
         {
-            if (this.pauseTime > 0.0)
+            if (this.pauseTime > 0f)
             {
                 this.pauseTime -= time;
-                if (this.pauseTime <= 0.0 && this.playSound)
+                if (this.pauseTime <= 0f && this.playSound)
                     NGUITools.PlaySound(gem.GridModel.Sounds.MoveGemBack);
             }
             else
             {
-                if (!gem.MovementUpdate(time, this.moveToLocation, this.moveToDirection, 800f))
+                if (!gem.MovementUpdate(time, this.moveToLocation, this.moveToDirection, GemController.MoveVelocity))
                     return;
                 gem.GridModel.BlockGem(gem.X, gem.Y, false);
                 gem.SetState(new GemIdleState(gem));

@@ -15,7 +15,7 @@ namespace Assets.Scripts
             this.pair = pair;
             this.isOriginal = isOriginal;
             this.IsBusy = true;
-            this.moveToLocation = (Vector2) GridModel.GetPosition(pair.X, pair.Y);
+            this.moveToLocation = GridModel.GetPosition(pair.X, pair.Y);
             this.moveToDirection = (this.moveToLocation - (Vector2) original.transform.localPosition).normalized;
             original.GridModel.BlockGem(original.X, original.Y, true);
             original.GridModel.Unselect();
@@ -30,7 +30,7 @@ namespace Assets.Scripts
 
         public void Update(float time, GemController gem)
         {
-            if (this.movementComplete || !gem.MovementUpdate(time, this.moveToLocation, this.moveToDirection, 800f))
+            if (this.movementComplete || !gem.MovementUpdate(time, this.moveToLocation, this.moveToDirection, GemController.MoveVelocity))
                 return;
             this.movementComplete = true;
             if (!this.PairState.movementComplete)
@@ -50,13 +50,13 @@ namespace Assets.Scripts
                 if (!gridModel.CheckHyperColorEffect(gem1, gem2))
                 {
                     gridModel.SwapGems(gem1, gem2, true);
-                    bool flag1 = gridModel.CheckNeighbors(gem1.X, gem1.Y, gem1.CellType, true, false);
-                    bool flag2 = gridModel.CheckNeighbors(gem2.X, gem2.Y, gem2.CellType, true, false);
-                    if (flag1)
+                    bool gem1Matches = gridModel.CheckNeighbors(gem1.X, gem1.Y, gem1.CellType, true, false);
+                    bool gem2Matches = gridModel.CheckNeighbors(gem2.X, gem2.Y, gem2.CellType, true, false);
+                    if (gem1Matches)
                         ++SerializationHelper.PlayerModel.SwapsAchievement;
-                    if (flag2)
+                    if (gem2Matches)
                         ++SerializationHelper.PlayerModel.SwapsAchievement;
-                    if (!flag1 && !flag2)
+                    if (!gem1Matches && !gem2Matches)
                     {
                         gridModel.SwapGems(gem1, gem2, false);
                         gem1.SetState(new GemSwapReturnState(gem1, true));

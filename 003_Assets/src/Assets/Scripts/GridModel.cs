@@ -29,7 +29,7 @@ namespace Assets.Scripts
         /// <summary>
         /// Distance of the outer cells' centres from the board centre.
         /// </summary>
-        private const float HalfBoard = (FieldSize - 1) * CellSize / 2f;
+        public const float HalfBoard = (FieldSize - 1) * CellSize / 2f;
 
         /// <summary>
         /// Changes with every change of the board.
