@@ -56,14 +56,14 @@ namespace Assets.Scripts
             selectionCircleTransform = SelectionCircle.transform;
             trophyProbability = new float[7] { 1f, 2f, 3f, 5f, 10f, 30f, 49f };
             relativeTrophyProbability = new float[trophyProbability.Length];
-            float num1 = 0.0f;
+            float totalProbability = 0.0f;
             for (int index = 0; index < trophyProbability.Length; ++index)
-                num1 += trophyProbability[index];
-            float num2 = 0.0f;
+                totalProbability += trophyProbability[index];
+            float cumulativeProbability = 0.0f;
             for (int index = 0; index < trophyProbability.Length; ++index)
             {
-                num2 += trophyProbability[index];
-                relativeTrophyProbability[index] = num2 / num1;
+                cumulativeProbability += trophyProbability[index];
+                relativeTrophyProbability[index] = cumulativeProbability / totalProbability;
             }
             GemPools = new Dictionary<CellType, ArrayStack<GemPair>>();
             InitGemPools();
@@ -76,15 +76,15 @@ namespace Assets.Scripts
             {
                 ArrayStack<GemPair> arrayStack = new ArrayStack<GemPair>();
                 GemPools.Add(GemTypes[index] = Gems[index].GetComponent<GemController>().CellType, arrayStack);
-                for (int index1 = 0; index1 < 64; ++index1)
+                for (int instance = 0; instance < 64; ++instance)
                 {
                     GameObject go = NGUITools.AddChild(this.GemRoot, this.Gems[index]);
                     go.hideFlags = HideFlags.HideInHierarchy;
-                    GemController component = go.GetComponent<GemController>();
-                    component.Pool = arrayStack;
+                    GemController gemController = go.GetComponent<GemController>();
+                    gemController.Pool = arrayStack;
                     go.transform.localScale = GemController.DefaultScale;
                     NGUITools.SetActive(go, false);
-                    arrayStack.Push(new GemPair(go, component));
+                    arrayStack.Push(new GemPair(go, gemController));
                 }
             }
         }
@@ -106,7 +106,7 @@ namespace Assets.Scripts
                 return;
             if (!this.movementDetector.HasMoves)
                 this.HandleNoMoves();
-            else if (this.PlayerModel.Current.PlayTime >= (double) this.timeToLose && GameTypeTools.IsTimed(this.GameType))
+            else if (this.PlayerModel.Current.PlayTime >= this.timeToLose && GameTypeTools.IsTimed(this.GameType))
             {
                 this.ScoreLabelPool.ShowMessage("TIME HAS RUN OUT", 65f, 1.5f);
                 this.Lose("TIME HAS RUN OUT");
@@ -117,9 +117,9 @@ namespace Assets.Scripts
 
         private void UpdateTickTack(float deltaTime)
         {
-            if (!GameTypeTools.IsTimed(this.GameType) || (double) this.timeToLose - this.PlayerModel.Current.PlayTime > 10.0)
+            if (!GameTypeTools.IsTimed(this.GameType) || this.timeToLose - this.PlayerModel.Current.PlayTime > 10f)
                 return;
-            if (this.tickTackPause > 0.0)
+            if (this.tickTackPause > 0f)
             {
                 this.tickTackPause -= deltaTime;
             }
@@ -133,7 +133,7 @@ namespace Assets.Scripts
 
         private void CheckSerialization()
         {
-            if ((double) this.serializationTime > 0.0)
+            if (this.serializationTime > 0f)
                 return;
             this.serializationTime = 15f;
             this.SaveGame();
@@ -142,7 +142,7 @@ namespace Assets.Scripts
         private void CheckScoresReport(float deltaTime)
         {
             this.scoresReportTime -= deltaTime;
-            if ((double) this.scoresReportTime > 0.0)
+            if (this.scoresReportTime > 0f)
                 return;
             this.ReportScoreFromGame();
         }
@@ -188,8 +188,7 @@ namespace Assets.Scripts
             while (true)
             {
                 this.gridModel.PrepareGemCells();
-                int num = this.movementDetector.CountMoves(false);
-                if (num >= 9)
+                if (this.movementDetector.CountMoves(false) >= 9)
                     break;
             }
             this.gridModel.GenerateGems(this.PlayerModel.Current.EffectCount, this.PlayerModel.Current.AdditionalTimeCount);
@@ -316,13 +315,13 @@ namespace Assets.Scripts
         {
             if (!GameTypeTools.IsLevelBased(this.GameType))
                 return false;
-            if (this.PlayerModel.Current.Score < (double) this.scoreToLevel)
+            if (this.PlayerModel.Current.Score < this.scoreToLevel)
                 return false;
-            while (this.PlayerModel.Current.Score >= (double) this.scoreToLevel)
+            while (this.PlayerModel.Current.Score >= this.scoreToLevel)
                 this.scoreToLevel = this.CalculateScoreToLevel(++this.PlayerModel.Current.Level);
             this.ScoreController.UpdateScoreToLevel(this.scoreToLevel, this.CalculateScoreToLevel(this.PlayerModel.Current.Level - 1));
             if (this.GameType == GameType.Classic)
-                this.PlayerModel.ClassicLevelMax = Mathf.Max(this.PlayerModel.ClassicLevelMax, (int) this.PlayerModel.Current.Level);
+                this.PlayerModel.ClassicLevelMax = Mathf.Max(this.PlayerModel.ClassicLevelMax, this.PlayerModel.Current.Level);
             this.BackgroundManager.ChangeBackground();
             if (GameTypeTools.IsTimed(this.GameType))
                 this.ResetTimeVariables(false);
@@ -363,33 +362,33 @@ namespace Assets.Scripts
 
         private long CalculateScoreToLevel(int level)
         {
-            long num1 = 0;
+            long score = 0;
             for (int index = 0; index < level; ++index)
-                num1 = num1 + 10000L + 5000L * index;
-            return num1 * (this.IsSkillzGame ? 2 : 1);
+                score = score + 10000L + 5000L * index;
+            return score * (this.IsSkillzGame ? 2 : 1);
         }
 
         public void GenerateTrophy()
         {
             if (this.IsSkillzGame)
                 return;
-            float num = UnityEngine.Random.value;
-            int index1 = 6;
-            for (int index2 = 0; index2 < this.relativeTrophyProbability.Length; ++index2)
+            float random = UnityEngine.Random.value;
+            int level = 6;
+            for (int index = 0; index < this.relativeTrophyProbability.Length; ++index)
             {
-                if ((double) num <= this.relativeTrophyProbability[index2])
+                if (random <= this.relativeTrophyProbability[index])
                 {
-                    index1 = index2;
+                    level = index;
                     break;
                 }
             }
-            int index3 = UnityEngine.Random.Range(0, 7);
-            ++this.PlayerModel.TreasuryMatrix[index1 * 7 + index3];
-            if (this.PlayerModel.TreasuryMatrix[index1 * 7 + index3] != 1 || this.PlayerModel.PaidTreasuryMatrix[index1 * 7 + index3])
+            int gemIndex = UnityEngine.Random.Range(0, 7);
+            ++this.PlayerModel.TreasuryMatrix[level * 7 + gemIndex];
+            if (this.PlayerModel.TreasuryMatrix[level * 7 + gemIndex] != 1 || this.PlayerModel.PaidTreasuryMatrix[level * 7 + gemIndex])
                 return;
-            string message = string.Format("YOU HAVE FOUND\n{1} {0} GEM", ScoresController.TrophyName(index1), ScoresController.TrophyArticle(index1));
-            this.ScoreLabelPool.ShowTrophy(message, 1.5f, ScoresController.GetSpriteName(index3, index1));
-            if ((double) this.serializationTime <= 5.0)
+            string message = string.Format("YOU HAVE FOUND\n{1} {0} GEM", ScoresController.TrophyName(level), ScoresController.TrophyArticle(level));
+            this.ScoreLabelPool.ShowTrophy(message, 1.5f, ScoresController.GetSpriteName(gemIndex, level));
+            if (this.serializationTime <= 5f)
                 return;
             this.serializationTime = 5f;
         }
