@@ -258,7 +258,7 @@ namespace Assets.Scripts
                 {
                     if (cells[y][x].CellType == CellType.None)
                     {
-                        var delay = fullRespawn ? 0.1f : (emptyBefore - GridModel.FieldSize) * 0.2f;
+                        var delay = fullRespawn ? GemController.FirstRespawnDuration : (emptyBefore - GridModel.FieldSize) * GemController.RespawnRowDelay;
                         var type = levelModel.GemTypes[RandomHelper.Index(levelModel.GemTypes.Length, levelModel.IsSkillzGame)];
                         gridModel.CreateGem(type, x, y, delay, -1, true, fullRespawn);
                     }
