@@ -228,8 +228,8 @@ namespace Assets.Scripts
             {
                 Debug.Log("Response from Facebook: " + result.Text);
 
-                var asd = (Dictionary<string, object>)Json.Deserialize(result.Text);
-                UserName = asd["first_name"].ToString();
+                var response = (Dictionary<string, object>)Json.Deserialize(result.Text);
+                UserName = response["first_name"].ToString();
             }
             catch (System.Exception e)
             {
