@@ -166,8 +166,8 @@ namespace Assets.Scripts
                 return;
             }
 
-            TweenPosition.Begin(this.MainMenuContainer, 0.5f, new Vector3(0, 1000));
-            this.StartCoroutine(this.HideMainMenu(0.5f));
+            TweenPosition.Begin(this.MainMenuContainer, SlideDuration, new Vector3(0, 1000));
+            this.StartCoroutine(this.HideMainMenu(SlideDuration));
 
             this.PhysicalGemPool.Disable();
             this.BackgroundManager.ChangeBackground();
@@ -200,9 +200,9 @@ namespace Assets.Scripts
 
             this.MainMenuContainer.transform.localScale = new Vector3(1f, 1f, 1f);
             NGUITools.SetActive(this.MainMenuContainer, true);
-            TweenPosition.Begin(this.MainMenuContainer, 0.5f, new Vector3(0, 0));
+            TweenPosition.Begin(this.MainMenuContainer, SlideDuration, new Vector3(0, 0));
 
-            this.StartCoroutine(this.PlaySlideIn(0.5f));
+            this.StartCoroutine(this.PlaySlideIn(SlideDuration));
 
             this.AndroidGameServices.SetEnabled(true);
             this.FacebookController.SetEnabled(true);
@@ -297,9 +297,9 @@ namespace Assets.Scripts
                 return;
             }
 
-            TweenPosition.Begin(this.MainMenuContainer, 0.5f, new Vector3(-1000, 0));
-            this.StartCoroutine(this.HideMainMenu(0.5f));
-            this.StartCoroutine(this.PlaySlideIn(0.5f));
+            TweenPosition.Begin(this.MainMenuContainer, SlideDuration, new Vector3(-1000, 0));
+            this.StartCoroutine(this.HideMainMenu(SlideDuration));
+            this.StartCoroutine(this.PlaySlideIn(SlideDuration));
 
             this.ScoresController.Enable();
             this.AndroidGameServices.SetEnabled(false);
@@ -472,13 +472,13 @@ namespace Assets.Scripts
                 NGUITools.SetActive(hint, true);
             }
 
-            TweenPosition.Begin(this.MainMenuContainer, 0.5f, new Vector3(1000, 0));
-            this.StartCoroutine(this.HideMainMenu(0.5f));
+            TweenPosition.Begin(this.MainMenuContainer, SlideDuration, new Vector3(1000, 0));
+            this.StartCoroutine(this.HideMainMenu(SlideDuration));
             this.GameTypeMenuContainer.transform.localPosition = new Vector3(-1000, 0);
             NGUITools.SetActive(this.GameTypeMenuPanel, true);
-            TweenPosition.Begin(this.GameTypeMenuContainer, 0.5f, Vector3.zero);
+            TweenPosition.Begin(this.GameTypeMenuContainer, SlideDuration, Vector3.zero);
 
-            this.StartCoroutine(this.PlaySlideIn(0.5f));
+            this.StartCoroutine(this.PlaySlideIn(SlideDuration));
 
             this.AndroidGameServices.SetEnabled(false);
             this.FacebookController.SetEnabled(false);
@@ -506,8 +506,8 @@ namespace Assets.Scripts
                 return;
             }
 
-            TweenPosition.Begin(this.GameTypeMenuContainer, 0.5f, new Vector3(-1000, 0));
-            this.StartCoroutine(this.HideGameTypeMenu(0.5f));
+            TweenPosition.Begin(this.GameTypeMenuContainer, SlideDuration, new Vector3(-1000, 0));
+            this.StartCoroutine(this.HideGameTypeMenu(SlideDuration));
 
             if (gameType == GameType.None)
             {
@@ -552,8 +552,8 @@ namespace Assets.Scripts
 
             NGUITools.SetActive(this.LoadGamePanel, true);
             this.LoadGameContainer.transform.localPosition = new Vector3(1000, 0, 0);
-            TweenPosition.Begin(this.LoadGameContainer, 0.5f, Vector3.zero);
-            this.StartCoroutine(this.PlaySlideIn(0.5f));
+            TweenPosition.Begin(this.LoadGameContainer, SlideDuration, Vector3.zero);
+            this.StartCoroutine(this.PlaySlideIn(SlideDuration));
             this.LabelLoadGameType.text = ScoreController.GetMode(gameType);
             this.GameState = GameState.LoadGame;
             return true;
@@ -571,8 +571,8 @@ namespace Assets.Scripts
         private void PlayFromLoadGame(bool restore)
         {
             this.PhysicalGemPool.Disable();
-            TweenPosition.Begin(this.LoadGameContainer, 0.5f, new Vector3(1000, 0));
-            this.StartCoroutine(this.HideLoadGameMenu(0.5f));
+            TweenPosition.Begin(this.LoadGameContainer, SlideDuration, new Vector3(1000, 0));
+            this.StartCoroutine(this.HideLoadGameMenu(SlideDuration));
             this.BackgroundManager.ChangeBackground();
             if (restore)
             {
@@ -617,13 +617,13 @@ namespace Assets.Scripts
                 return;
             }
 
-            TweenPosition.Begin(this.LoadGameContainer, 0.5f, new Vector3(1000, 0));
-            this.StartCoroutine(this.HideLoadGameMenu(0.5f));
+            TweenPosition.Begin(this.LoadGameContainer, SlideDuration, new Vector3(1000, 0));
+            this.StartCoroutine(this.HideLoadGameMenu(SlideDuration));
             this.GameTypeMenuContainer.transform.localPosition = new Vector3(-1000, 0);
             NGUITools.SetActive(this.GameTypeMenuPanel, true);
-            TweenPosition.Begin(this.GameTypeMenuContainer, 0.5f, Vector3.zero);
+            TweenPosition.Begin(this.GameTypeMenuContainer, SlideDuration, Vector3.zero);
 
-            this.StartCoroutine(this.PlaySlideIn(0.5f));
+            this.StartCoroutine(this.PlaySlideIn(SlideDuration));
 
             this.GameState = GameState.SelectGameType;
         }
@@ -825,9 +825,9 @@ namespace Assets.Scripts
             }
 
             this.PhysicalGemPool.Disable();
-            TweenPosition.Begin(this.MainMenuContainer, 0.5f, new Vector3(1000, 0));
-            this.StartCoroutine(this.HideMainMenu(0.5f));
-            this.StartCoroutine(this.PlaySlideIn(0.5f));
+            TweenPosition.Begin(this.MainMenuContainer, SlideDuration, new Vector3(1000, 0));
+            this.StartCoroutine(this.HideMainMenu(SlideDuration));
+            this.StartCoroutine(this.PlaySlideIn(SlideDuration));
 
             this.BillingController.Enable();
             this.AndroidGameServices.SetEnabled(false);
