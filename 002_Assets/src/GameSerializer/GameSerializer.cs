@@ -296,24 +296,24 @@ public sealed class GameModelSerializer : TypeModel
                 else
                 {
                     GameModel.GameData gameData4 = obj = EnsureCreated(obj, reader);
-                    Int32 fieldNumber2 = reader.ReadInt32();
-                    if (fieldNumber2 != 0)
+                    Int32 enumValue = reader.ReadInt32();
+                    if (enumValue != 0)
                     {
-                        if (fieldNumber2 != 1)
+                        if (enumValue != 1)
                         {
-                            if (fieldNumber2 != 2)
+                            if (enumValue != 2)
                             {
-                                if (fieldNumber2 != 3)
+                                if (enumValue != 3)
                                 {
-                                    if (fieldNumber2 != 4)
+                                    if (enumValue != 4)
                                     {
-                                        if (fieldNumber2 != 5)
+                                        if (enumValue != 5)
                                         {
-                                            if (fieldNumber2 != 6)
+                                            if (enumValue != 6)
                                             {
-                                                if (fieldNumber2 != 7)
+                                                if (enumValue != 7)
                                                 {
-                                                    reader.ThrowEnumException(typeof(GameModel.GameType), fieldNumber2);
+                                                    reader.ThrowEnumException(typeof(GameModel.GameType), enumValue);
                                                 }
                                                 else
                                                 {
@@ -1243,26 +1243,26 @@ public sealed class GameModelSerializer : TypeModel
                 }
                 else
                 {
-                    Int32 fieldNumber2 = reader.ReadInt32();
-                    if (fieldNumber2 != 0)
+                    Int32 enumValue = reader.ReadInt32();
+                    if (enumValue != 0)
                     {
-                        if (fieldNumber2 != 1)
+                        if (enumValue != 1)
                         {
-                            if (fieldNumber2 != 2)
+                            if (enumValue != 2)
                             {
-                                if (fieldNumber2 != 3)
+                                if (enumValue != 3)
                                 {
-                                    if (fieldNumber2 != 4)
+                                    if (enumValue != 4)
                                     {
-                                        if (fieldNumber2 != 5)
+                                        if (enumValue != 5)
                                         {
-                                            if (fieldNumber2 != 6)
+                                            if (enumValue != 6)
                                             {
-                                                if (fieldNumber2 != 7)
+                                                if (enumValue != 7)
                                                 {
-                                                    if (fieldNumber2 != 100)
+                                                    if (enumValue != 100)
                                                     {
-                                                        reader.ThrowEnumException(typeof(GameModel.EffectType), fieldNumber2);
+                                                        reader.ThrowEnumException(typeof(GameModel.EffectType), enumValue);
                                                     }
                                                     else
                                                     {
@@ -1313,24 +1313,24 @@ public sealed class GameModelSerializer : TypeModel
             }
             else
             {
-                Int32 fieldNumber3 = reader.ReadInt32();
-                if (fieldNumber3 != 0)
+                Int32 enumValue = reader.ReadInt32();
+                if (enumValue != 0)
                 {
-                    if (fieldNumber3 != 1)
+                    if (enumValue != 1)
                     {
-                        if (fieldNumber3 != 2)
+                        if (enumValue != 2)
                         {
-                            if (fieldNumber3 != 3)
+                            if (enumValue != 3)
                             {
-                                if (fieldNumber3 != 4)
+                                if (enumValue != 4)
                                 {
-                                    if (fieldNumber3 != 5)
+                                    if (enumValue != 5)
                                     {
-                                        if (fieldNumber3 != 6)
+                                        if (enumValue != 6)
                                         {
-                                            if (fieldNumber3 != 7)
+                                            if (enumValue != 7)
                                             {
-                                                reader.ThrowEnumException(typeof(GameModel.CellType), fieldNumber3);
+                                                reader.ThrowEnumException(typeof(GameModel.CellType), enumValue);
                                             }
                                             else
                                             {
@@ -1425,24 +1425,24 @@ public sealed class GameModelSerializer : TypeModel
 
     private static GameModel.GameType Read(GameModel.GameType obj, ProtoReader reader)
     {
-        Int32 fieldNumber = reader.ReadInt32();
-        if (fieldNumber != 0)
+        Int32 enumValue = reader.ReadInt32();
+        if (enumValue != 0)
         {
-            if (fieldNumber != 1)
+            if (enumValue != 1)
             {
-                if (fieldNumber != 2)
+                if (enumValue != 2)
                 {
-                    if (fieldNumber != 3)
+                    if (enumValue != 3)
                     {
-                        if (fieldNumber != 4)
+                        if (enumValue != 4)
                         {
-                            if (fieldNumber != 5)
+                            if (enumValue != 5)
                             {
-                                if (fieldNumber != 6)
+                                if (enumValue != 6)
                                 {
-                                    if (fieldNumber != 7)
+                                    if (enumValue != 7)
                                     {
-                                        reader.ThrowEnumException(typeof(GameModel.GameType), fieldNumber);
+                                        reader.ThrowEnumException(typeof(GameModel.GameType), enumValue);
                                     }
                                     else
                                     {
@@ -1556,26 +1556,26 @@ public sealed class GameModelSerializer : TypeModel
             }
             else
             {
-                Int32 fieldNumber2 = reader.ReadInt32();
-                if (fieldNumber2 != 0)
+                Int32 enumValue = reader.ReadInt32();
+                if (enumValue != 0)
                 {
-                    if (fieldNumber2 != 1)
+                    if (enumValue != 1)
                     {
-                        if (fieldNumber2 != 2)
+                        if (enumValue != 2)
                         {
-                            if (fieldNumber2 != 3)
+                            if (enumValue != 3)
                             {
-                                if (fieldNumber2 != 4)
+                                if (enumValue != 4)
                                 {
-                                    if (fieldNumber2 != 5)
+                                    if (enumValue != 5)
                                     {
-                                        if (fieldNumber2 != 6)
+                                        if (enumValue != 6)
                                         {
-                                            if (fieldNumber2 != 7)
+                                            if (enumValue != 7)
                                             {
-                                                if (fieldNumber2 != 100)
+                                                if (enumValue != 100)
                                                 {
-                                                    reader.ThrowEnumException(typeof(GameModel.EffectType), fieldNumber2);
+                                                    reader.ThrowEnumException(typeof(GameModel.EffectType), enumValue);
                                                 }
                                                 else
                                                 {
@@ -1728,24 +1728,24 @@ public sealed class GameModelSerializer : TypeModel
             {
                 case 1:
                     {
-                        Int32 fieldNumber2 = reader.ReadInt32();
-                        if (fieldNumber2 != 0)
+                        Int32 enumValue = reader.ReadInt32();
+                        if (enumValue != 0)
                         {
-                            if (fieldNumber2 != 1)
+                            if (enumValue != 1)
                             {
-                                if (fieldNumber2 != 2)
+                                if (enumValue != 2)
                                 {
-                                    if (fieldNumber2 != 3)
+                                    if (enumValue != 3)
                                     {
-                                        if (fieldNumber2 != 4)
+                                        if (enumValue != 4)
                                         {
-                                            if (fieldNumber2 != 5)
+                                            if (enumValue != 5)
                                             {
-                                                if (fieldNumber2 != 6)
+                                                if (enumValue != 6)
                                                 {
-                                                    if (fieldNumber2 != 7)
+                                                    if (enumValue != 7)
                                                     {
-                                                        reader.ThrowEnumException(typeof(GameModel.GameType), fieldNumber2);
+                                                        reader.ThrowEnumException(typeof(GameModel.GameType), enumValue);
                                                     }
                                                     else
                                                     {
@@ -1871,24 +1871,24 @@ public sealed class GameModelSerializer : TypeModel
             {
                 case 1:
                     {
-                        Int32 fieldNumber2 = reader.ReadInt32();
-                        if (fieldNumber2 != 0)
+                        Int32 enumValue = reader.ReadInt32();
+                        if (enumValue != 0)
                         {
-                            if (fieldNumber2 != 1)
+                            if (enumValue != 1)
                             {
-                                if (fieldNumber2 != 2)
+                                if (enumValue != 2)
                                 {
-                                    if (fieldNumber2 != 3)
+                                    if (enumValue != 3)
                                     {
-                                        if (fieldNumber2 != 4)
+                                        if (enumValue != 4)
                                         {
-                                            if (fieldNumber2 != 5)
+                                            if (enumValue != 5)
                                             {
-                                                if (fieldNumber2 != 6)
+                                                if (enumValue != 6)
                                                 {
-                                                    if (fieldNumber2 != 7)
+                                                    if (enumValue != 7)
                                                     {
-                                                        reader.ThrowEnumException(typeof(GameModel.GameType), fieldNumber2);
+                                                        reader.ThrowEnumException(typeof(GameModel.GameType), enumValue);
                                                     }
                                                     else
                                                     {
@@ -1995,24 +1995,24 @@ public sealed class GameModelSerializer : TypeModel
 
     private static GameModel.CellType Read(GameModel.CellType obj, ProtoReader reader)
     {
-        Int32 fieldNumber = reader.ReadInt32();
-        if (fieldNumber != 0)
+        Int32 enumValue = reader.ReadInt32();
+        if (enumValue != 0)
         {
-            if (fieldNumber != 1)
+            if (enumValue != 1)
             {
-                if (fieldNumber != 2)
+                if (enumValue != 2)
                 {
-                    if (fieldNumber != 3)
+                    if (enumValue != 3)
                     {
-                        if (fieldNumber != 4)
+                        if (enumValue != 4)
                         {
-                            if (fieldNumber != 5)
+                            if (enumValue != 5)
                             {
-                                if (fieldNumber != 6)
+                                if (enumValue != 6)
                                 {
-                                    if (fieldNumber != 7)
+                                    if (enumValue != 7)
                                     {
-                                        reader.ThrowEnumException(typeof(GameModel.CellType), fieldNumber);
+                                        reader.ThrowEnumException(typeof(GameModel.CellType), enumValue);
                                     }
                                     else
                                     {
@@ -2109,26 +2109,26 @@ public sealed class GameModelSerializer : TypeModel
 
     private static GameModel.EffectType Read(GameModel.EffectType obj, ProtoReader reader)
     {
-        Int32 fieldNumber = reader.ReadInt32();
-        if (fieldNumber != 0)
+        Int32 enumValue = reader.ReadInt32();
+        if (enumValue != 0)
         {
-            if (fieldNumber != 1)
+            if (enumValue != 1)
             {
-                if (fieldNumber != 2)
+                if (enumValue != 2)
                 {
-                    if (fieldNumber != 3)
+                    if (enumValue != 3)
                     {
-                        if (fieldNumber != 4)
+                        if (enumValue != 4)
                         {
-                            if (fieldNumber != 5)
+                            if (enumValue != 5)
                             {
-                                if (fieldNumber != 6)
+                                if (enumValue != 6)
                                 {
-                                    if (fieldNumber != 7)
+                                    if (enumValue != 7)
                                     {
-                                        if (fieldNumber != 100)
+                                        if (enumValue != 100)
                                         {
-                                            reader.ThrowEnumException(typeof(GameModel.EffectType), fieldNumber);
+                                            reader.ThrowEnumException(typeof(GameModel.EffectType), enumValue);
                                         }
                                         else
                                         {
